@@ -1,0 +1,1 @@
+namespace libthemes.Controls { public class MaskedPasswordBox : System.Windows.Controls.TextBox {} }
