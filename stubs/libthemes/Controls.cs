@@ -1,1 +1,154 @@
-namespace libthemes.Controls { public class MaskedPasswordBox : System.Windows.Controls.TextBox {} }
+// Stand-in for the maker's libthemes library: the masked password box, the loading indicator,
+// the numeric up/down box, and the themes with the style manager that applies them.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace libthemes.Controls
+{
+    /// <summary>A text box whose text is drawn as dots; Password is the same text.</summary>
+    public class MaskedPasswordBox : TextBox
+    {
+        public MaskedPasswordBox()
+        {
+            var grid = new FrameworkElementFactory(typeof(Grid));
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetBinding(Border.BackgroundProperty, new Binding(nameof(Background)) { RelativeSource = RelativeSource.TemplatedParent });
+            border.SetBinding(Border.BorderBrushProperty, new Binding(nameof(BorderBrush)) { RelativeSource = RelativeSource.TemplatedParent });
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            var host = new FrameworkElementFactory(typeof(ScrollViewer), "PART_ContentHost");
+            host.SetBinding(MarginProperty, new Binding(nameof(Padding)) { RelativeSource = RelativeSource.TemplatedParent });
+            var dots = new FrameworkElementFactory(typeof(TextBlock));
+            dots.SetValue(IsHitTestVisibleProperty, false);
+            dots.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            dots.SetValue(MarginProperty, new Thickness(4, 0, 0, 0));
+            dots.SetBinding(TextBlock.ForegroundProperty, new Binding(nameof(CaretBrush)) { RelativeSource = RelativeSource.TemplatedParent });
+            dots.SetBinding(TextBlock.TextProperty, new Binding(nameof(Text)) { RelativeSource = RelativeSource.TemplatedParent, Converter = new MaskConverter() });
+            grid.AppendChild(border);
+            grid.AppendChild(host);
+            grid.AppendChild(dots);
+            Template = new ControlTemplate(typeof(MaskedPasswordBox)) { VisualTree = grid };
+            Foreground = Brushes.Transparent;
+            CaretBrush = SystemColors.ControlTextBrush;
+        }
+
+        public string Password
+        {
+            get => Text;
+            set => Text = value;
+        }
+
+        private sealed class MaskConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+                new string('\u25CF', (value as string ?? string.Empty).Length);
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
+                Binding.DoNothing;
+        }
+    }
+
+    /// <summary>A text box holding a whole number between Minimum and Maximum.</summary>
+    public class NumericUpDown : TextBox
+    {
+        public int Minimum { get; set; }
+        public int Maximum { get; set; } = 100;
+
+        public NumericUpDown()
+        {
+            PreviewKeyDown += (_, e) =>
+            {
+                if (e.Key == Key.Up) Value = (Value ?? Minimum) + 1;
+                else if (e.Key == Key.Down) Value = (Value ?? Minimum) - 1;
+            };
+            MouseWheel += (_, e) => Value = (Value ?? Minimum) + Math.Sign(e.Delta);
+        }
+
+        public int? Value
+        {
+            get => int.TryParse(Text, out var v) ? Math.Min(Maximum, Math.Max(Minimum, v)) : null;
+            set => Text = value.HasValue ? Math.Min(Maximum, Math.Max(Minimum, value.Value)).ToString() : string.Empty;
+        }
+    }
+}
+
+namespace libthemes.Controls.Loaders
+{
+    /// <summary>A turning arc shown while IsActive is true.</summary>
+    public class LoadingIndicator : ContentControl
+    {
+        public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register(
+            nameof(IsActive), typeof(bool), typeof(LoadingIndicator),
+            new PropertyMetadata(true, (d, e) => ((LoadingIndicator)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
+
+        public bool IsActive
+        {
+            get => (bool)GetValue(IsActiveProperty);
+            set => SetValue(IsActiveProperty, value);
+        }
+
+        public LoadingIndicator()
+        {
+            var turn = new RotateTransform();
+            Content = new System.Windows.Shapes.Path
+            {
+                Data = Geometry.Parse("M20,2 A18,18 0 0 1 38,20"),
+                Stroke = Brushes.DodgerBlue,
+                StrokeThickness = 4,
+                Width = 40,
+                Height = 40,
+                RenderTransformOrigin = new Point(0.5, 0.5),
+                RenderTransform = turn
+            };
+            turn.BeginAnimation(RotateTransform.AngleProperty,
+                new System.Windows.Media.Animation.DoubleAnimation(0, 360, TimeSpan.FromSeconds(1)) { RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever });
+        }
+    }
+}
+
+namespace libthemes.Themes
+{
+    /// <summary>A named set of the brushes that the views look up.</summary>
+    public class Theme
+    {
+        public string Name { get; }
+        public ResourceDictionary Resources { get; } = new ResourceDictionary();
+
+        private Theme(string name, Color background, Color foreground, Color accent, Color icon)
+        {
+            Name = name;
+            Resources["BackgroundBrushKey"] = new SolidColorBrush(background);
+            Resources["ForegroundBrushKey"] = new SolidColorBrush(foreground);
+            Resources["AccentColorBrushKey"] = new SolidColorBrush(accent);
+            Resources["IconBackgroundBrushKey"] = new SolidColorBrush(icon);
+            Resources["RecordingColorBrushKey"] = new SolidColorBrush(Colors.Red);
+        }
+
+        public static IEnumerable<Theme> Themes { get; } = new[]
+        {
+            new Theme("Dark", Color.FromRgb(0x20, 0x20, 0x20), Colors.WhiteSmoke, Color.FromRgb(0x1B, 0xA1, 0xE2), Color.FromRgb(0xC0, 0xC0, 0xC0)),
+            new Theme("Light", Colors.WhiteSmoke, Color.FromRgb(0x20, 0x20, 0x20), Color.FromRgb(0x1B, 0xA1, 0xE2), Color.FromRgb(0x50, 0x50, 0x50))
+        };
+
+        /// <summary>The theme with that name, ignoring case, or null.</summary>
+        public static Theme FromName(string name) =>
+            Themes.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
+    }
+
+    public static class StyleManager
+    {
+        /// <summary>Replaces the theme dictionary merged into resources with the given theme's.</summary>
+        public static void SetAppTheme(ResourceDictionary resources, Theme theme)
+        {
+            foreach (var old in resources.MergedDictionaries.Where(d => Theme.Themes.Any(t => t.Resources == d)).ToList())
+                resources.MergedDictionaries.Remove(old);
+            resources.MergedDictionaries.Add(theme.Resources);
+        }
+    }
+}

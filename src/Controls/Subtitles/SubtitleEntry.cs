@@ -7,7 +7,7 @@
 using System;
 using System.Windows;
 using libmpv.OSDB.Models;
-using BelreRen.AppSettings;
+using static BelreRen.AppSettings;
 using BelreRen.Classes;
 using BelreRen.Helpers;
 using BelreRen.Notify;

@@ -207,7 +207,7 @@ namespace BelreRen.Pages.VideoPlayer
                     // Any result other than Ok aborts the load. Only No shows the wrong-PIN
                     // message; other results, such as dismissing the dialog, return without a
                     // message.
-                    if (result != MsgBoxResult.Ok)
+                    if (result != MsgBoxResult.Yes)
                     {
                         if (result == MsgBoxResult.No) NotificationMessage = _playerPinErrorMessage;
                         return;
@@ -365,7 +365,7 @@ namespace BelreRen.Pages.VideoPlayer
                     categoryName.IndexOfAnyArrayInsensitive(new[] { "xxx", "erotic", "+18", "adult", "porn", "all" }) != -1)
                 {
                     MsgBoxResult result = await PinDialog.Show(pinCode, this);
-                    if (result != MsgBoxResult.Ok)
+                    if (result != MsgBoxResult.Yes)
                     {
                         if (result == MsgBoxResult.No) NotificationMessage = _playerPinErrorMessage;
                         return;

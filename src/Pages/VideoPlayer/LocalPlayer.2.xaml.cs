@@ -13,7 +13,7 @@ using iptv.Xtream.Entities;
 using libmpv;
 using libmpv.Collections;
 using libmpv.Extensions;
-using BelreRen.AppSettings;
+using static BelreRen.AppSettings;
 using BelreRen.Classes;
 using BelreRen.Extensions;
 using BelreRen.Helpers;

@@ -12,7 +12,7 @@
 using iptv.Models;
 using libmpv.Extensions;
 using libmpv.Player;
-using BelreRen.AppSettings;
+using static BelreRen.AppSettings;
 using BelreRen.Controls;
 using BelreRen.Controls.FrameworkElements;
 using BelreRen.Converter;
@@ -670,7 +670,7 @@ namespace BelreRen.Pages.VideoPlayer
                     RestoreDirectory = true,
                     Filter = "Subtitle files (*.srt;*.sub)|*.srt;*.sub|All files (*.*)|*.*"
                 };
-                if (newSubDialog.ShowDialog(AppSettings.AppSettings.Main)!.Value)
+                if (newSubDialog.ShowDialog(AppSettings.Main)!.Value)
                 {
                     string filename = newSubDialog.FileName;
                     // Removes the current subtitle before adding the chosen file, then calls
@@ -696,7 +696,7 @@ namespace BelreRen.Pages.VideoPlayer
                 _recTimer.Stop();
                 DispatcherHelper.InvokeOnUI(() =>
                 {
-                    AppSettings.AppSettings.Log.Write("Player – Recording stoped.");
+                    AppSettings.Log.Write("Player – Recording stoped.");
                     RecordingStop_Click(null, new RoutedEventArgs());
                 });
             }
@@ -710,7 +710,7 @@ namespace BelreRen.Pages.VideoPlayer
                     switch (action)
                     {
                         case ScheduledAction.StartRecording:
-                            AppSettings.AppSettings.Log.Write("Player – Recording started.");
+                            AppSettings.Log.Write("Player – Recording started.");
                             // The default recording folder is Videos inside BelreRen under
                             // Documents, and it is stored back into the setting.
                             if (ConfigMng.Instance.RecordingLocation.IsEmpty())
@@ -767,7 +767,7 @@ namespace BelreRen.Pages.VideoPlayer
 
                         case ScheduledAction.StopRecording:
                             RecordingStop_Click(null, new RoutedEventArgs());
-                            AppSettings.AppSettings.Log.Write("Player – Recording stoped.");
+                            AppSettings.Log.Write("Player – Recording stoped.");
                             break;
 
                         // No action is due on this tick. If the form has no start time set, the
@@ -779,7 +779,7 @@ namespace BelreRen.Pages.VideoPlayer
                                 _recTimer.Stop();
                                 SchedulerService.ClearSchedules();
                                 RecordingStop_Click(null, new RoutedEventArgs());
-                                AppSettings.AppSettings.Log.Write("Player – Recording stoped.");
+                                AppSettings.Log.Write("Player – Recording stoped.");
                             }
                             break;
                     }
@@ -804,7 +804,7 @@ namespace BelreRen.Pages.VideoPlayer
                         ConfigMng.Instance.RepeatMode = 1;
                         RepeatPath.Data = _playerRepeatOne;
                         NotificationMessage = _repeatOneString;
-                        AppSettings.AppSettings.Log.Write("Player – Repeat One.");
+                        AppSettings.Log.Write("Player – Repeat One.");
                         break;
 
                     // Currently '1 - One', setting to '2 - Shuffle' mode.
@@ -813,7 +813,7 @@ namespace BelreRen.Pages.VideoPlayer
                         ConfigMng.Instance.RepeatMode = 2;
                         RepeatPath.Data = _playerRepeatShuffle;
                         NotificationMessage = _shuffleString;
-                        AppSettings.AppSettings.Log.Write("Player – Shuffle All.");
+                        AppSettings.Log.Write("Player – Shuffle All.");
                         break;
 
                     // Currently '2 - Shuffle', setting to '3 - All' mode.
@@ -822,7 +822,7 @@ namespace BelreRen.Pages.VideoPlayer
                         ConfigMng.Instance.RepeatMode = 3;
                         RepeatPath.Data = _playerRepeatAll;
                         NotificationMessage = _repeatAllString;
-                        AppSettings.AppSettings.Log.Write("Player – Repeat All.");
+                        AppSettings.Log.Write("Player – Repeat All.");
                         break;
 
                     // Currently '3 - All'
@@ -834,7 +834,7 @@ namespace BelreRen.Pages.VideoPlayer
                         ConfigMng.Instance.RepeatMode = 0;
                         RepeatPath.Data = _playerRepeatOff;
                         NotificationMessage = _repeatOffString;
-                        AppSettings.AppSettings.Log.Write("Player – Repeat Off.");
+                        AppSettings.Log.Write("Player – Repeat Off.");
                         break;
                 }
             }

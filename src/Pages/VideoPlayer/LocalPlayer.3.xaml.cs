@@ -27,7 +27,7 @@ using libthemes.Interactivity;
 using libthemes.Shells;
 using BelreRen.Helpers;
 using BelreRen.Pages.Other;
-using ConfigMng = AppSettings.ConfigMng;
+using ConfigMng = BelreRen.AppSettings.ConfigMng;
 using Constants = BelreRen.Classes.Constants;
 using MessageBox = System.Windows.MessageBox;
 using MenuItem = System.Windows.Controls.MenuItem;

@@ -21,7 +21,7 @@ namespace BelreRen.Pages.VideoPlayer
   using System.Windows.Controls;
   using System.Windows.Input;
   using System.Windows.Threading;
-  using BelreRen.AppSettings;
+  using static BelreRen.AppSettings;
   using BelreRen.Extensions;
   using BelreRen.Helpers;
   using BelreRen.Pages.Other;

@@ -36,7 +36,7 @@ using libmpv.Collections;
 using libmpv.Extensions;
 using libmpv.Host;
 using libmpv.Player;
-using BelreRen.AppSettings;
+using static BelreRen.AppSettings;
 using MessageBox = libthemes.Components.Notification.MessageBox;
 
 namespace BelreRen.Pages.VideoPlayer

@@ -17,7 +17,7 @@ using libmpv.Collections;
 using libmpv.Extensions;
 using SFMC;
 using SFMC.Extensions;
-using BelreRen.AppSettings;
+using static BelreRen.AppSettings;
 using BelreRen.Attributes;
 using BelreRen.Classes;
 using BelreRen.Converters;

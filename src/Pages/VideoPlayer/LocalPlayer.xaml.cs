@@ -30,7 +30,7 @@ using libmpv.Collections;
 using libmpv.Extensions;
 using libmpv.Player;
 
-using BelreRen.AppSettings;
+using static BelreRen.AppSettings;
 using BelreRen.Classes;
 using BelreRen.Controls.Subtitles;
 using BelreRen.Helpers;
