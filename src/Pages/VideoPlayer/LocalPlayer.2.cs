@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Threading;
 using System.Threading.Tasks;
 using iptv.Models;
-using iptv.UserData;
 using iptv.Xtream;
 using iptv.Xtream.Entities;
 using libmpv.Collections;
@@ -204,7 +203,7 @@ namespace BelreRen.Pages.VideoPlayer
                     genreName.IndexOfAnyArrayInsensitive(new[] { "xxx", "erotic", "+18", "adult", "porn", "all" }) != -1)
                 {
                     var result = await PinDialog.Show(pinCode, this);
-                    // Any result other than Ok aborts the load. Only No shows the wrong-PIN
+                    // Any result other than Yes (the right PIN) aborts the load. Only No shows the wrong-PIN
                     // message; other results, such as dismissing the dialog, return without a
                     // message.
                     if (result != MsgBoxResult.Yes)

@@ -14,11 +14,8 @@ using libmpv.Extensions;
 using libmpv.Player;
 using static BelreRen.AppSettings;
 using BelreRen.Controls;
-using BelreRen.Controls.FrameworkElements;
-using BelreRen.Converter;
 using BelreRen.Helpers;
 using BelreRen.Language;
-using BelreRen.Xtream.Data.Account;
 using System;
 using System.Globalization;
 using System.IO;
@@ -30,8 +27,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using BelreRen.Extensions;
 using BelreRen.Scheduling;
-using BelreRen.Xtream.IPTV.UI;
-using BelreRen.Xtream.Memory;
 namespace BelreRen.Pages.VideoPlayer
 {
     public partial class LocalPlayer : Page

@@ -24,7 +24,6 @@ using libmpv.Collections;
 using libmpv.Extensions;
 using libmpv.Player;
 using libthemes.Interactivity;
-using libthemes.Shells;
 using BelreRen.Helpers;
 using BelreRen.Pages.Other;
 using ConfigMng = BelreRen.AppSettings.ConfigMng;

@@ -9,12 +9,10 @@
  */
 using iptv;
 using iptv.Models;
-using iptv.Providers;
 using iptv.Xtream;
 using iptv.Xtream.Entities;
 using Microsoft.Win32;
 using BelreRen.Events;
-using BelreRen.Json.Converter;
 using BelreRen.Language;
 using System;
 using System.Collections.Generic;
@@ -30,14 +28,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Shell;
-using iptv.Models.TMDB;
-using libmpv.Client;
 using libmpv.Collections;
 using libmpv.Extensions;
-using libmpv.Host;
 using libmpv.Player;
 using static BelreRen.AppSettings;
-using MessageBox = libthemes.Components.Notification.MessageBox;
 
 namespace BelreRen.Pages.VideoPlayer
 {

@@ -29,15 +29,9 @@ using iptv.Xtream.Entities;
 using libmpv;
 using libmpv.Collections;
 using libmpv.Extensions;
-using libthemes.Animations;
-using libthemes.Animations.Base;
-using libthemes.Animations.Transitions;
-using libthemes.Helpers;
 using BelreRen.Classes;
 using BelreRen.Extensions;
 using BelreRen.Helpers;
-using BelreRen.Properties;
-using BelreRen.Themes.Controls;
 
 #endregion
 

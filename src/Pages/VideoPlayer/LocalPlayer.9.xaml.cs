@@ -21,7 +21,6 @@ using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using BelreRen.Extensions;
 using BelreRen.Language;
-using BelreRen.Pages.Notification;
 using BelreRen.Pages.Other;
 using BelreRen.Scheduling;
 using iptv.Models;
@@ -29,7 +28,6 @@ using iptv.Xtream;
 using libmpv.Extensions;
 using libmpv.Player;
 using libmpv.VistaDialog;
-using BelreRen._xaml;
 
 namespace BelreRen.Pages.VideoPlayer
 {
