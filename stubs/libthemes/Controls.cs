@@ -1,5 +1,6 @@
 // Stand-in for the maker's libthemes library: the masked password box, the loading indicator,
-// the numeric up/down box, and the themes with the style manager that applies them.
+// the numeric up/down box, the themes with the style manager that applies them, and the file
+// drop behaviour.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -149,6 +150,48 @@ namespace libthemes.Themes
             foreach (var old in resources.MergedDictionaries.Where(d => Theme.Themes.Any(t => t.Resources == d)).ToList())
                 resources.MergedDictionaries.Remove(old);
             resources.MergedDictionaries.Add(theme.Resources);
+        }
+    }
+}
+
+namespace libthemes.Interactivity
+{
+    public class FilesDroppedEventArgs : RoutedEventArgs
+    {
+        public FilesDroppedEventArgs(RoutedEvent routedEvent, object source, string[] files) : base(routedEvent, source) => Files = files;
+        public string[] Files { get; }
+    }
+
+    public delegate void FilesDroppedEventHandler(object sender, FilesDroppedEventArgs e);
+
+    /// <summary>
+    /// Attached to an element, raises FilesDropped with the paths of the files dropped on it.
+    /// </summary>
+    public static class FileDragDropBehavior
+    {
+        public static readonly RoutedEvent FilesDroppedEvent = EventManager.RegisterRoutedEvent(
+            "FilesDropped", RoutingStrategy.Bubble, typeof(FilesDroppedEventHandler), typeof(FileDragDropBehavior));
+
+        public static void AddFilesDroppedHandler(DependencyObject d, FilesDroppedEventHandler handler)
+        {
+            if (d is UIElement element)
+            {
+                element.AllowDrop = true;
+                element.Drop -= OnDrop;
+                element.Drop += OnDrop;
+                element.AddHandler(FilesDroppedEvent, handler);
+            }
+        }
+
+        public static void RemoveFilesDroppedHandler(DependencyObject d, FilesDroppedEventHandler handler)
+        {
+            if (d is UIElement element) element.RemoveHandler(FilesDroppedEvent, handler);
+        }
+
+        private static void OnDrop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetData(DataFormats.FileDrop) is string[] files && sender is UIElement element)
+                element.RaiseEvent(new FilesDroppedEventArgs(FilesDroppedEvent, element, files));
         }
     }
 }

@@ -42,6 +42,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         Off,
         One,
+        Shuffle,
         All
     }
 
