@@ -108,10 +108,10 @@ namespace BelreRen
             public int AspectRatio { get; set; }
             public bool Deinterlace { get; set; }
             public string AudioDevice { get; set; }
-            public long Brightness { get; set; }
-            public long Contrast { get; set; }
-            public long Hue { get; set; }
-            public long Saturation { get; set; }
+            public double Brightness { get; set; }
+            public double Contrast { get; set; }
+            public double Hue { get; set; }
+            public double Saturation { get; set; }
         }
     }
 }

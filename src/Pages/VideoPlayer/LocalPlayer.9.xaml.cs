@@ -41,7 +41,7 @@ namespace BelreRen.Pages.VideoPlayer
         /// <summary>
         /// Does nothing when no handler is subscribed, because of the null-conditional invoke.
         /// </summary>
-        protected virtual void RaisePropertyChanged(string propertyName)
+        protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
