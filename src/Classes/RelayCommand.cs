@@ -108,4 +108,39 @@ namespace BelreRen.Classes
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public bool CanExecute(object parameter) => _canExecute?.Invoke((T)parameter) == true;
     }
+
+    /// <summary>
+    /// Represents a command without a parameter that relays its execution to a specified method.
+    /// </summary>
+    public sealed class RelayCommand : IRelayCommand
+    {
+        private readonly Action _execute;
+
+        private event EventHandler CanExecuteChangedInternal;
+
+        public RelayCommand(Action execute)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                CommandManager.RequerySuggested += value;
+                CanExecuteChangedInternal += value;
+            }
+            remove
+            {
+                CommandManager.RequerySuggested -= value;
+                CanExecuteChangedInternal -= value;
+            }
+        }
+
+        public void NotifyCanExecuteChanged() => CanExecuteChangedInternal?.Invoke(this, EventArgs.Empty);
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute();
+    }
 }

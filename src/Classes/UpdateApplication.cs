@@ -87,7 +87,7 @@ namespace BelreRen.Classes
             }));
         }
 
-        public static async Task<string> DownloadString(string url, string referer)
+        public static async Task<string> DownloadString(string url, string referer = null)
         {
             try
             {

@@ -28,13 +28,13 @@ namespace BelreRen.Extensions
             }
         }
 
-        public static async Task<ImageSource> DownloadRemoteImageAsync(this string url, string userAgent, string proxy, CancellationToken token)
+        public static async Task<ImageSource> DownloadRemoteImageAsync(this string url, string userAgent, string proxy, CancellationToken token, int timeoutMs = 15000)
         {
             try
             {
                 var handler = new HttpClientHandler();
                 if (!string.IsNullOrEmpty(proxy)) handler.Proxy = new WebProxy(proxy);
-                using var http = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(15) };
+                using var http = new HttpClient(handler) { Timeout = TimeSpan.FromMilliseconds(timeoutMs) };
                 if (!string.IsNullOrEmpty(userAgent)) http.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", userAgent);
                 return FromBytes(await http.GetByteArrayAsync(url, token));
             }

@@ -25,7 +25,7 @@ namespace iptv
 
         public bool IsLogo { get; set; } = true;
         public double LogoSize { get; set; } = 40;
-        public int TotalChannels { get; private set; }
+        public int TotalChannels { get; set; }
 
         public async Task<ISafeDictionary<string, List<M3UEntry>>> LoadFromFileAsync(string path, CancellationToken token)
         {

@@ -1,6 +1,8 @@
 // Stand-in for the maker's iptv library (not on NuGet): the playlist and portal models.
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using iptv.Xtream.Entities;
 #if WINDOWS
 using ImageSource = System.Windows.Media.ImageSource;
@@ -58,7 +60,7 @@ namespace iptv.Models
         public string Id { get; set; }
         public string GenreId { get; set; }
         public string Series { get; set; }
-        public bool IsSeries { get; set; }
+        public bool? IsSeries { get; set; }
         public string StreamType { get; set; }
         public string Description { get; set; }
         public string Protocol { get; set; }
@@ -109,6 +111,8 @@ namespace iptv.Models
 
         public string Link { get; }
         public IList<StalkerEpgItem> Epg { get; }
+
+        public StalkerEpgItem EpgFirstOrDefault(Func<StalkerEpgItem, bool> match) => Epg?.FirstOrDefault(match);
     }
 }
 

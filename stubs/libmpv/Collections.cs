@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace libmpv.Collections
 {
@@ -34,6 +35,15 @@ namespace libmpv.Collections
 
         /// <summary>Replaces every item with the one given.</summary>
         public void ReplaceAll(T item) => ReplaceRange(new[] { item });
+
+        /// <summary>Adds the items with one Reset notification.</summary>
+        public void AddRange(IEnumerable<T> items) => ReplaceRange(Items.Concat(items ?? Enumerable.Empty<T>()).ToList());
+
+        /// <summary>Puts the item in place of the one at index; an index out of range changes nothing.</summary>
+        public void ReplaceAt(int index, T item)
+        {
+            if (index >= 0 && index < Count) this[index] = item;
+        }
     }
 
     public interface ISafeDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
@@ -47,6 +57,7 @@ namespace libmpv.Collections
         bool TryGetValue(TKey key, out TValue value);
         bool Remove(TKey key);
         void Clear();
+        ISafeDictionary<TKey, TValue> Clone();
     }
 
     /// <summary>A thread-safe dictionary that keeps its keys in insertion order.</summary>
@@ -55,6 +66,15 @@ namespace libmpv.Collections
         private readonly object _lock = new object();
         private readonly Dictionary<TKey, TValue> _dict = new Dictionary<TKey, TValue>();
         private readonly List<TKey> _order = new List<TKey>();
+
+        public SafeDictionary() { }
+        public SafeDictionary(int capacity) { _dict = new Dictionary<TKey, TValue>(capacity); }
+
+        /// <summary>A copy of the given dictionary, in its order.</summary>
+        public SafeDictionary(ISafeDictionary<TKey, TValue> source)
+        {
+            if (source != null) foreach (var pair in source) Add(pair.Key, pair.Value);
+        }
 
         public int Count { get { lock (_lock) return _dict.Count; } }
 
@@ -76,6 +96,7 @@ namespace libmpv.Collections
         public bool TryGetValue(TKey key, out TValue value) { lock (_lock) return _dict.TryGetValue(key, out value); }
         public bool Remove(TKey key) { lock (_lock) return _dict.Remove(key) && _order.Remove(key); }
         public void Clear() { lock (_lock) { _dict.Clear(); _order.Clear(); } }
+        public ISafeDictionary<TKey, TValue> Clone() => new SafeDictionary<TKey, TValue>(this);
 
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
@@ -86,6 +107,11 @@ namespace libmpv.Collections
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
+}
+
+namespace libmpv.Extensions
+{
+    using libmpv.Collections;
 
     public static class CollectionExtensions
     {
@@ -97,20 +123,41 @@ namespace libmpv.Collections
 
         public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T> action) => source.ForEach(action);
 
-        /// <summary>Calls the action with each item and its index, counted from start.</summary>
-        public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T, int> action, int start = 0)
+        /// <summary>Calls the action with each item and its index, counted from start, until the token is cancelled.</summary>
+        public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T, int> action, int start = 0, CancellationToken token = default)
         {
             if (source == null) return;
             var i = start;
-            foreach (var item in source.ToList()) action(item, i++);
+            foreach (var item in source.ToList())
+            {
+                if (token.IsCancellationRequested) break;
+                action(item, i++);
+            }
         }
 
-        /// <summary>Calls the function with each item until it returns true.</summary>
-        public static void ForEachStoppable<T>(this IEnumerable<T> source, Func<T, bool> stop)
+        public static void ForEachEnumerable<T>(this IList source, Action<T, int> action) => source?.Cast<T>().ForEachEnumerable(action);
+
+        /// <summary>Calls the action with each item that matches.</summary>
+        public static void FindAllEnumerable<T>(this IEnumerable<T> source, Action<T> action, Func<T, bool> match) =>
+            source?.Where(match).ForEach(action);
+
+        public static T FirstOrDefaultEnumerable<T>(this IEnumerable<T> source, Func<T, bool> match = null) =>
+            source == null ? default : match == null ? source.FirstOrDefault() : source.FirstOrDefault(match);
+
+        /// <summary>Runs the action on each item, at most degree at a time, until the token is cancelled.</summary>
+        public static Task ParallelForEachAsync<T>(this IEnumerable<T> source, Func<T, CancellationToken, Task> action, int degree, CancellationToken token = default) =>
+            Parallel.ForEachAsync(source.ToList(), new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, degree), CancellationToken = token },
+                async (item, t) => await action(item, t));
+
+        /// <summary>Calls the action with each item until the stop condition, asked after each call, is true.</summary>
+        public static void ForEachStoppable<T>(this IEnumerable<T> source, Action<T> action, Func<bool> stop)
         {
             if (source == null) return;
             foreach (var item in source.ToList())
-                if (stop(item)) break;
+            {
+                action(item);
+                if (stop()) break;
+            }
         }
 
         public static int IndexOfEnumerable<T>(this IEnumerable source, Func<T, bool> match)

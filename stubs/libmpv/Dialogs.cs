@@ -10,12 +10,12 @@ namespace libmpv.VistaDialog
         public string Filter { get; set; }
         public bool Multiselect { get; set; }
         public bool RestoreDirectory { get; set; }
-        public string FileName { get; private set; }
+        public string FileName { get; set; }
         public string[] FileNames { get; private set; } = new string[0];
 
         public bool? ShowDialog(Window owner)
         {
-            var dialog = new Microsoft.Win32.OpenFileDialog { Title = Title, Filter = Filter, Multiselect = Multiselect, RestoreDirectory = RestoreDirectory };
+            var dialog = new Microsoft.Win32.OpenFileDialog { Title = Title, Filter = Filter, FileName = FileName, Multiselect = Multiselect, RestoreDirectory = RestoreDirectory };
             var result = dialog.ShowDialog(owner);
             FileName = dialog.FileName;
             FileNames = dialog.FileNames;

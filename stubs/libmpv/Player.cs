@@ -54,10 +54,10 @@ namespace libmpv.Player
         string AudioTrack { get; set; }
         string VideoTrack { get; set; }
         string SubtitleTrack { get; set; }
-        long Brightness { get; set; }
-        long Contrast { get; set; }
-        long Hue { get; set; }
-        long Saturation { get; set; }
+        double Brightness { get; set; }
+        double Contrast { get; set; }
+        double Hue { get; set; }
+        double Saturation { get; set; }
         string AspectRatio { get; set; }
         string CropVideo { get; set; }
         double VideoZoom { get; set; }
@@ -97,6 +97,7 @@ namespace libmpv.Player
         void RemoveSubtitle();
         void ShowText(string text, string duration);
         void ShowInfo();
+        bool IsShowLogo { get; }
         void ShowLogo();
         void HideLogo();
         void TakeSnapshot(string path);
@@ -130,10 +131,10 @@ namespace libmpv.Player
         public string AudioTrack { get; set; } = "1";
         public string VideoTrack { get; set; } = "1";
         public string SubtitleTrack { get; set; } = "no";
-        public long Brightness { get; set; }
-        public long Contrast { get; set; }
-        public long Hue { get; set; }
-        public long Saturation { get; set; }
+        public double Brightness { get; set; }
+        public double Contrast { get; set; }
+        public double Hue { get; set; }
+        public double Saturation { get; set; }
         public string AspectRatio { get; set; }
         public string CropVideo { get; set; }
         public double VideoZoom { get; set; }
@@ -242,8 +243,9 @@ namespace libmpv.Player
 
         public void ShowText(string text, string duration) { }
         public void ShowInfo() { }
-        public void ShowLogo() { }
-        public void HideLogo() { }
+        public bool IsShowLogo { get; private set; }
+        public void ShowLogo() => IsShowLogo = true;
+        public void HideLogo() => IsShowLogo = false;
 
         /// <summary>Writes the snapshot file (an empty picture, as no frame is rendered).</summary>
         public void TakeSnapshot(string path)

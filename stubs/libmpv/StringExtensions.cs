@@ -46,6 +46,53 @@ namespace libmpv.Extensions
             return -1;
         }
 
+        /// <summary>Index in parts of the first part found in the value, or -1.</summary>
+        public static int IndexOfAnyArray(this string value, string[] parts) =>
+            value == null ? -1 : Array.FindIndex(parts, part => value.Contains(part, StringComparison.Ordinal));
+
+        public static bool FastEqualsIgnoreCase(this string value, string other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+
+        public static int FastIndexOfString(this string value, string part) => value == null || part == null ? -1 : value.IndexOf(part, StringComparison.Ordinal);
+
+        public static int IndexOfQuick(this string value, char c) => value?.IndexOf(c) ?? -1;
+
+        public static string UnsafeSubstring(this string value, int start, int length) => value.Substring(start, length);
+
+        public static string FastToUpper(this string value) => value?.ToUpperInvariant();
+
+        public static string TrimStartFast(this string value, char c) => value?.TrimStart(c);
+
+        /// <summary>True for a text made of digits only.</summary>
+        public static bool IsDigit(this string value) => !string.IsNullOrEmpty(value) && value.All(char.IsDigit);
+
+        /// <summary>The extension of a path or link, with its dot and without the query.</summary>
+        public static string SafeExtension(this string value) => value.IsEmpty() ? Empty : Path.GetExtension(value.SafeFileName());
+
+        /// <summary>Reads base64 text as UTF-8; false when it isn't base64.</summary>
+        public static bool TryGetFromBase64String(this string value, out string result)
+        {
+            result = null;
+            if (value.IsEmpty()) return false;
+            var buffer = new byte[value.Length];
+            if (!Convert.TryFromBase64String(value.Trim(), buffer, out var count)) return false;
+            result = System.Text.Encoding.UTF8.GetString(buffer, 0, count);
+            return true;
+        }
+
+        /// <summary>A new file path in the folder, made of the prefix, the date and time and the extension; the folder is created.</summary>
+        public static string GetCaptureFilePath(this string folder, string prefix, string extension)
+        {
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, $"{prefix}-{DateTime.Now:yyyy-MM-dd_HH-mm-ss-fff}{extension}");
+        }
+
+        public static void FileDelete(this string path)
+        {
+            if (File.Exists(path)) File.Delete(path);
+        }
+
+        public static double ReverseDouble(this double value) => -value;
+
         public static bool AnyEnumerable<T>(this IEnumerable<T> source, Func<T, bool> match) => source != null && source.Any(match);
 
         public static int ParseInt(this string value) => int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? n : 0;

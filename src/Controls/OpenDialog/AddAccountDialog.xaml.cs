@@ -288,7 +288,7 @@ namespace BelreRen.Controls.OpenDialog
                 // again.
                 DispatcherHelper.CheckInvokeOnUI(() =>
                 {
-                    var frmBox = new MessageBox(msg, "User Error");
+                    var frmBox = new Controls.MessageBox.MessageBox(msg, "User Error");
                     frmBox.ResultClick += (_, _) =>
                     {
                         DispatcherHelper.CheckInvokeOnUI(() =>

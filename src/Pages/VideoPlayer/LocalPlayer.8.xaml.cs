@@ -89,9 +89,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
         catch { /* ignore */ }
 
-        // A separate clone goes to playback, apart from the one added to the list; the task is not
-        // awaited, so the handler returns at once.
-        _ = PlayAsync(entry.Clone());
+        // A separate clone goes to playback, apart from the one added to the list; PlayAsync is
+        // async void, so the handler returns at once.
+        PlayAsync(entry.Clone());
     }
     private void CopyToClipboard_Click(object sender, RoutedEventArgs e)
     {
