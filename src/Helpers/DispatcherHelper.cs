@@ -3,6 +3,7 @@
  * UI thread; the others always go through the dispatcher.
  */
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -37,6 +38,7 @@ namespace BelreRen.Helpers
         public static Task InvokeAsyncOnUI(Action action) => RunAsyncOnUI(action);
 
         /// <summary>Runs the asynchronous work on the UI thread; the task ends when it has finished.</summary>
-        public static Task InvokeSynchronouslyOnUI(Func<Task> action) => UiDispatcher.InvokeAsync(action).Task.Unwrap();
+        public static Task InvokeSynchronouslyOnUI(Func<Task> action, DispatcherPriority priority = DispatcherPriority.Normal, CancellationToken token = default) =>
+            UiDispatcher.InvokeAsync(action, priority, token).Task.Unwrap();
     }
 }

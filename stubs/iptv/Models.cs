@@ -196,7 +196,10 @@ namespace iptv.Xtream.Entities
         public string ch_id { get; set; }
         public string name { get; set; }
         public string category { get; set; }
+        public string descr { get; set; }
         public string time { get; set; }
+        public string t_time { get; set; }
+        public string t_time_to { get; set; }
         public string time_to { get; set; }
         public long start_timestamp { get; set; }
         public long stop_timestamp { get; set; }

@@ -123,6 +123,10 @@ namespace libmpv.Extensions
 
         public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T> action) => source.ForEach(action);
 
+        /// <summary>Calls the action with each item until the token is cancelled.</summary>
+        public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T> action, CancellationToken token) =>
+            source.ForEachEnumerable((x, i) => action(x), 0, token);
+
         /// <summary>Calls the action with each item and its index, counted from start, until the token is cancelled.</summary>
         public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T, int> action, int start = 0, CancellationToken token = default)
         {
@@ -135,7 +139,7 @@ namespace libmpv.Extensions
             }
         }
 
-        public static void ForEachEnumerable<T>(this IList source, Action<T, int> action) => source?.Cast<T>().ForEachEnumerable(action);
+        public static void ForEachEnumerable<T>(this IList source, Action<T, int> action, int start = 0) => source?.Cast<T>().ForEachEnumerable(action, start);
 
         /// <summary>Calls the action with each item that matches.</summary>
         public static void FindAllEnumerable<T>(this IEnumerable<T> source, Action<T> action, Func<T, bool> match) =>
