@@ -23,7 +23,9 @@ namespace iptv.Models
         Stalker,
         StalkerPortal = Stalker,
         Mac = Stalker,
-        M3UFile,
+        // The player page lists a Stalker portal's genres under this name, beside Xtream's.
+        M3UFile = Stalker,
+        // M3U playlists, from a file or a link.
         M3UUrl
     }
 

@@ -40,7 +40,10 @@ namespace iptv
             if (api._token == null) throw new HttpRequestException("The portal gave no token.");
             var info = await api.GetUserInfoAsync(null, token);
             var genres = await api.ListAsync<StalkerGenre>("type=itv&action=get_genres", token);
-            return new PlaylistData(info, genres, null, null, null, PortalType.Stalker, null, null);
+            var vod = await api.ListAsync<StalkerCategory>("type=vod&action=get_categories", token);
+            var series = await api.ListAsync<StalkerCategory>("type=series&action=get_categories", token);
+            Instance = api;
+            return new PlaylistData(info, genres, vod, series, null, PortalType.Stalker, null, null);
         }
 
         private async Task<JToken> CallAsync(string query, CancellationToken token)

@@ -517,7 +517,11 @@ namespace BelreRen.Pages.VideoPlayer
 
         private void BackGrid_Click(object sender, RoutedEventArgs e) => Return(false);
 
-        private void BackAccounts_Click(object sender, RoutedEventArgs e) => Return(false);
+        private void BackAccounts_Click(object sender, RoutedEventArgs e)
+        {
+            Return(false);
+            MainWindow.RemovePage();
+        }
 
 
         /// <summary>
