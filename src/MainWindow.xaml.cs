@@ -25,6 +25,7 @@ using BelreRen.Pages.Other;
 using BelreRen.Pages.VideoPlayer;
 using iptv;
 using iptv.Models;
+using iptv.Xtream;
 using libmpv.Collections;
 using libthemes.Interactivity;
 using ConfigMng = BelreRen.AppSettings.ConfigMng;

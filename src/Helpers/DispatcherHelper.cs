@@ -15,7 +15,7 @@ namespace BelreRen.Helpers
         private static Dispatcher UiDispatcher => Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
 
         /// <summary>Runs action on the UI thread and waits for it.</summary>
-        public static void InvokeOnUI(Action action) => UiDispatcher.Invoke(action);
+        public static void InvokeOnUI(Action action, DispatcherPriority priority = DispatcherPriority.Normal) => UiDispatcher.Invoke(action, priority);
 
         /// <summary>Runs action now on the UI thread, or waits for the UI thread to run it.</summary>
         public static void CheckInvokeOnUI(Action action)

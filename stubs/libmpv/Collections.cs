@@ -139,6 +139,8 @@ namespace libmpv.Extensions
             }
         }
 
+        public static void ForEachEnumerable(this IList source, Action<object> action) => source?.Cast<object>().ForEach(action);
+
         public static void ForEachEnumerable<T>(this IList source, Action<T, int> action, int start = 0) => source?.Cast<T>().ForEachEnumerable(action, start);
 
         /// <summary>Calls the action with each item that matches.</summary>

@@ -143,4 +143,13 @@ namespace libmpv.Extensions
         public static string ParseUnixTimestampToString(this long seconds) =>
             DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
     }
+
+    public static class ObjectExtensions
+    {
+        /// <summary>The object as T, or null when it is not one.</summary>
+        public static T As<T>(this object value) where T : class => value as T;
+
+        /// <summary>True when the two values differ by less than a millionth.</summary>
+        public static bool AboutEquals(this double value, double other) => Math.Abs(value - other) < 1e-6;
+    }
 }

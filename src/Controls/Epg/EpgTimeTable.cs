@@ -47,10 +47,11 @@ namespace BelreRen.Controls.Epg
 
             var panel = new DockPanel { Margin = new Thickness(10) };
             DockPanel.SetDock(close, Dock.Top);
-            DockPanel.SetDock(_channel, Dock.Top);
+            var header = new StackPanel { Orientation = Orientation.Horizontal, Children = { LogoChannelView, _channel } };
+            DockPanel.SetDock(header, Dock.Top);
             DockPanel.SetDock(days, Dock.Top);
             panel.Children.Add(close);
-            panel.Children.Add(_channel);
+            panel.Children.Add(header);
             panel.Children.Add(days);
             panel.Children.Add(_list);
             Content = new Border { Background = new SolidColorBrush(Color.FromArgb(0xD0, 0x10, 0x10, 0x10)), Child = panel };
@@ -64,6 +65,10 @@ namespace BelreRen.Controls.Epg
         }
 
         public string EpgChannelName { get => _channel.Text; set => _channel.Text = value; }
+
+        /// <summary>The channel's logo beside its name.</summary>
+        public Image LogoChannelView { get; } = new Image { Width = 40, Height = 40, Margin = new Thickness(0, 0, 8, 6), Visibility = Visibility.Collapsed };
+        public Visibility LogoVisibility { get => LogoChannelView.Visibility; set => LogoChannelView.Visibility = value; }
 
         /// <summary>The day key whose programmes are listed.</summary>
         public string SelectedEpgData

@@ -515,7 +515,7 @@ namespace BelreRen.Pages.VideoPlayer
             NotificationMessage = _playerPiPString + " " + onOff;
         }
 
-        private void BackGrid_Click(object sender, RoutedEventArgs e) => Return(false);
+        private void BackGrid_Click(object sender, RoutedEventArgs e) => BackAccounts_Click(sender, e);
 
         private void BackAccounts_Click(object sender, RoutedEventArgs e)
         {

@@ -23,6 +23,7 @@ using BelreRen.Extensions;
 using BelreRen.Language;
 using BelreRen.Pages.Other;
 using BelreRen.Scheduling;
+using iptv;
 using iptv.Models;
 using iptv.Xtream;
 using libmpv.Extensions;
