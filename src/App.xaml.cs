@@ -5,6 +5,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows;
+using BelreRen.Classes;
 using BelreRen.Language;
 using libthemes.Themes;
 using Serilog;
@@ -27,6 +28,7 @@ namespace BelreRen
             var main = new MainWindow();
             MainWindow = main;
             main.Show();
+            _ = UpdateApplication.CheckForUpdates(ConfigMng.Instance.AutoUpdate);
             if (e.Args.Length > 0)
                 _ = main.OpenPlaylistAsync(e.Args[0]);
         }

@@ -27,6 +27,7 @@ using iptv;
 using iptv.Models;
 using iptv.Xtream;
 using libmpv.Collections;
+using libmpv.Extensions;
 using libthemes.Interactivity;
 using ConfigMng = BelreRen.AppSettings.ConfigMng;
 
@@ -219,8 +220,9 @@ namespace BelreRen
                        ?? throw new InvalidDataException("Not a playlist: " + account.Address);
                 data = new PlaylistData(null, null, null, null, null, PortalType.M3UUrl, null, null);
             }
+            var key = account.Name.GetSafeFileName('_');
             data = new PlaylistData(data.AccountInfo, data.Entry, data.VodCategories, data.SeriesCategories,
-                Database.ReadFavorites(account.Name), data.EntryType, Database.ReadHideGroups(account.Name), data.Message);
+                Database.ReadFavorites(key), data.EntryType, Database.ReadHideGroups(key), data.Message);
             return new LocalPlayer(account, data, live);
         }
 
