@@ -53,6 +53,8 @@ namespace BelreRen
         public static void AddPage(UIElement page)
         {
             Main.PageHost.Children.Add(page is Page ? new Frame { Content = page, NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden } : page);
+            Main.MainContent.Visibility = Visibility.Hidden;
+            Main.BackButton.Visibility = Visibility.Visible;
             TopElement.Focus();
         }
 
@@ -64,6 +66,8 @@ namespace BelreRen
             if (children.Count > 0) return;
             SwitchState(ScreenState.Normal, false);
             Main.MainContent.Visibility = Visibility.Visible;
+            Main.Header.Visibility = Visibility.Visible;
+            Main.BackButton.Visibility = Visibility.Collapsed;
             Main.PageTitle.Text = Main.Title;
             SetThreadExecutionState(EsContinuous);
             Main.RefreshAccounts();
@@ -78,8 +82,11 @@ namespace BelreRen
 
         public static void SetPageCustomization(PageCustomization customization) => Main.PageTitle.Text = customization?.MainTitle;
 
-        /// <summary>Hides the accounts under a page that fills the window, such as the player.</summary>
-        public static void HideContent() => Main.MainContent.Visibility = Visibility.Collapsed;
+        /// <summary>Hides the title bar above a page that fills the window, such as the player.</summary>
+        public static void HideContent() => Main.Header.Visibility = Visibility.Collapsed;
+
+        /// <summary>Leaves the page on top (settings, about, a dialog); the player leaves through its own back button.</summary>
+        private void Back_Click(object sender, RoutedEventArgs e) => RemovePage();
 
         private const uint EsContinuous = 0x80000000, EsSystemRequired = 1, EsDisplayRequired = 2;
 
