@@ -1,6 +1,6 @@
 // Stand-in for the maker's libthemes library: the masked password box, the loading indicator,
-// the numeric up/down box, the themes with the style manager that applies them, and the file
-// drop behaviour.
+// the numeric up/down box, the themes with the style manager that applies them, the file drop
+// behaviour and the row drag behaviour that reorders a list.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -192,6 +192,49 @@ namespace libthemes.Interactivity
         {
             if (e.Data.GetData(DataFormats.FileDrop) is string[] files && sender is UIElement element)
                 element.RaiseEvent(new FilesDroppedEventArgs(FilesDroppedEvent, element, files));
+        }
+    }
+
+    /// <summary>
+    /// Attached to a list, lets a row be dragged onto another row: the item moves there in the
+    /// list's source and DropInitiated is raised.
+    /// </summary>
+    public static class RowDragDropBehavior
+    {
+        public static readonly RoutedEvent DropInitiatedEvent = EventManager.RegisterRoutedEvent(
+            "DropInitiated", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(RowDragDropBehavior));
+
+        private static Point _start;
+
+        public static void AddDropInitiatedHandler(DependencyObject d, RoutedEventHandler handler)
+        {
+            if (d is not System.Windows.Controls.Primitives.Selector list) return;
+            list.AllowDrop = true;
+            list.PreviewMouseLeftButtonDown += (_, e) => _start = e.GetPosition(list);
+            list.PreviewMouseMove += (_, e) =>
+            {
+                var moved = e.GetPosition(list) - _start;
+                if (e.LeftButton == MouseButtonState.Pressed && list.SelectedItem != null &&
+                    (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance))
+                    DragDrop.DoDragDrop(list, new DataObject(typeof(RowDragDropBehavior), list.SelectedItem), DragDropEffects.Move);
+            };
+            list.Drop += (_, e) =>
+            {
+                var item = e.Data.GetData(typeof(RowDragDropBehavior));
+                var target = (e.OriginalSource as DependencyObject) is { } hit ? ItemsControl.ContainerFromElement(list, hit) : null;
+                var items = (list.ItemsSource as System.ComponentModel.ICollectionView)?.SourceCollection as System.Collections.IList ?? list.ItemsSource as System.Collections.IList;
+                var to = target == null || items == null ? -1 : items.IndexOf(list.ItemContainerGenerator.ItemFromContainer(target));
+                if (item == null || to < 0 || items.IndexOf(item) == to) return;
+                items.Remove(item);
+                items.Insert(to, item);
+                list.RaiseEvent(new RoutedEventArgs(DropInitiatedEvent, list));
+            };
+            list.AddHandler(DropInitiatedEvent, handler);
+        }
+
+        public static void RemoveDropInitiatedHandler(DependencyObject d, RoutedEventHandler handler)
+        {
+            if (d is UIElement element) element.RemoveHandler(DropInitiatedEvent, handler);
         }
     }
 }
