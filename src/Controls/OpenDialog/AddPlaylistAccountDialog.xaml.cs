@@ -303,7 +303,7 @@ namespace BelreRen.Controls.OpenDialog
 
         private void No_Click(object sender, RoutedEventArgs e)
         {
-            PreviewKeyDown += AddPlaylistAccountDialog_PreviewKeyDown;
+            PreviewKeyDown -= AddPlaylistAccountDialog_PreviewKeyDown;
             // Every cancel route ends here and only notifies subscribers; the page itself is left
             // in place.
             CancelClickEvent?.Invoke(this, EventArgs.Empty);
