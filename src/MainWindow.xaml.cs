@@ -211,7 +211,7 @@ namespace BelreRen
         /// username and password an Xtream server, anything else an M3U playlist. The saved
         /// favourites and hidden groups go with it.
         /// </summary>
-        public static async Task<LocalPlayer> LoadAccountAsync(Account account, CancellationToken token)
+        private static async Task<LocalPlayer> LoadAccountAsync(Account account, CancellationToken token)
         {
             var live = new SafeDictionary<string, List<M3UEntry>>() as ISafeDictionary<string, List<M3UEntry>>;
             var query = Uri.TryCreate(account.Address?.Trim(), UriKind.Absolute, out var uri) ? HttpUtility.ParseQueryString(uri.Query) : null;
