@@ -110,37 +110,29 @@ namespace BelreRen.Classes
     }
 
     /// <summary>
-    /// Represents a command without a parameter that relays its execution to a specified method.
+    /// Represents a command without a parameter that relays its execution to a specified method,
+    /// through a <see cref="RelayCommand{T}" /> that ignores its parameter.
     /// </summary>
     public sealed class RelayCommand : IRelayCommand
     {
-        private readonly Action _execute;
-
-        private event EventHandler CanExecuteChangedInternal;
+        private readonly IRelayCommand _command;
 
         public RelayCommand(Action execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            if (execute == null) throw new ArgumentNullException(nameof(execute));
+            _command = new RelayCommand<object>(_ => execute());
         }
 
         public event EventHandler CanExecuteChanged
         {
-            add
-            {
-                CommandManager.RequerySuggested += value;
-                CanExecuteChangedInternal += value;
-            }
-            remove
-            {
-                CommandManager.RequerySuggested -= value;
-                CanExecuteChangedInternal -= value;
-            }
+            add => _command.CanExecuteChanged += value;
+            remove => _command.CanExecuteChanged -= value;
         }
 
-        public void NotifyCanExecuteChanged() => CanExecuteChangedInternal?.Invoke(this, EventArgs.Empty);
+        public void NotifyCanExecuteChanged() => _command.NotifyCanExecuteChanged();
 
-        public bool CanExecute(object parameter) => true;
+        public bool CanExecute(object parameter) => _command.CanExecute(parameter);
 
-        public void Execute(object parameter) => _execute();
+        public void Execute(object parameter) => _command.Execute(parameter);
     }
 }
