@@ -64,7 +64,8 @@ namespace BelreRen
             var children = Main.PageHost.Children;
             if (children.Count > 0) children.RemoveAt(children.Count - 1);
             if (children.Count > 0) return;
-            SwitchState(ScreenState.Normal, false);
+            // Only a page's fullscreen or PiP is undone; a window the user maximized stays so.
+            if (Main.WindowStyle == WindowStyle.None) SwitchState(ScreenState.Normal, false);
             Main.MainContent.Visibility = Visibility.Visible;
             Main.Header.Visibility = Visibility.Visible;
             Main.BackButton.Visibility = Visibility.Collapsed;
@@ -213,7 +214,7 @@ namespace BelreRen
         /// </summary>
         private static async Task<LocalPlayer> LoadAccountAsync(Account account, CancellationToken token)
         {
-            var live = new SafeDictionary<string, List<M3UEntry>>() as ISafeDictionary<string, List<M3UEntry>>;
+            ISafeDictionary<string, List<M3UEntry>> live = new SafeDictionary<string, List<M3UEntry>>();
             var query = Uri.TryCreate(account.Address?.Trim(), UriKind.Absolute, out var uri) ? HttpUtility.ParseQueryString(uri.Query) : null;
             PlaylistData data;
             if (!string.IsNullOrWhiteSpace(account.Mac))
