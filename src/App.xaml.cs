@@ -33,8 +33,10 @@ namespace BelreRen
                 _ = main.OpenPlaylistAsync(e.Args[0]);
         }
 
+        /// <summary>Saves the settings, so what was changed is there at the next start, and flushes the log.</summary>
         protected override void OnExit(ExitEventArgs e)
         {
+            ConfigMng.SaveConfig();
             Log.CloseAndFlush();
             base.OnExit(e);
         }

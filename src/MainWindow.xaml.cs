@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -21,6 +22,7 @@ using System.Windows.Media.Imaging;
 using BelreRen.Classes;
 using BelreRen.Controls.OpenDialog;
 using BelreRen.Events;
+using BelreRen.Language;
 using BelreRen.Pages.Other;
 using BelreRen.Pages.VideoPlayer;
 using iptv;
@@ -39,6 +41,7 @@ namespace BelreRen
         {
             InitializeComponent();
             AppSettings.Main = this;
+            ShowTexts();
             if (ConfigMng.Instance.IsBackgroundImage) SetBackgroundImage(ConfigMng.Instance.BackgroundImage);
             RefreshAccounts();
         }
@@ -49,9 +52,13 @@ namespace BelreRen
 
         private static UIElement TopElement => Main.PageHost.Children.Count > 0 ? Main.PageHost.Children[^1] : Main.MainContent;
 
-        /// <summary>Shows a page over the others; a Page is hosted in a frame.</summary>
+        /// <summary>
+        /// Shows a page over the others; a Page is hosted in a frame, which stops the window's
+        /// text colour, so the page takes the theme's foreground itself.
+        /// </summary>
         public static void AddPage(UIElement page)
         {
+            if (page is Page hosted) hosted.SetResourceReference(TextElement.ForegroundProperty, "ForegroundBrushKey");
             Main.PageHost.Children.Add(page is Page ? new Frame { Content = page, NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden } : page);
             Main.MainContent.Visibility = Visibility.Hidden;
             Main.BackButton.Visibility = Visibility.Visible;
@@ -70,6 +77,7 @@ namespace BelreRen
             Main.Header.Visibility = Visibility.Visible;
             Main.BackButton.Visibility = Visibility.Collapsed;
             Main.PageTitle.Text = Main.Title;
+            Main.ShowTexts();
             SetThreadExecutionState(EsContinuous);
             Main.RefreshAccounts();
         }
@@ -86,8 +94,15 @@ namespace BelreRen
         /// <summary>Hides the title bar above a page that fills the window, such as the player.</summary>
         public static void HideContent() => Main.Header.Visibility = Visibility.Collapsed;
 
-        /// <summary>Leaves the page on top (settings, about, a dialog); the player leaves through its own back button.</summary>
-        private void Back_Click(object sender, RoutedEventArgs e) => RemovePage();
+        /// <summary>
+        /// Leaves the page on top (settings, about, a dialog); the player leaves through its own
+        /// back button, and over PleaseWait Back acts as its Cancel.
+        /// </summary>
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            if (TopElement is Frame { Content: PleaseWait wait }) wait.RaiseEvent(new RoutedEventArgs(PleaseWait.CancelClickEvent, wait));
+            else RemovePage();
+        }
 
         private const uint EsContinuous = 0x80000000, EsSystemRequired = 1, EsDisplayRequired = 2;
 
@@ -112,8 +127,23 @@ namespace BelreRen
             return state;
         }
 
-        public void SetBackgroundImage(string path) =>
-            Background = File.Exists(path) ? new ImageBrush(new BitmapImage(new Uri(path))) { Stretch = Stretch.UniformToFill } : (Brush)FindResource("BackgroundBrushKey");
+        /// <summary>Shows the image as the background; without one, the theme's background comes back and follows theme switches.</summary>
+        public void SetBackgroundImage(string path)
+        {
+            if (File.Exists(path)) Background = new ImageBrush(new BitmapImage(new Uri(path))) { Stretch = Stretch.UniformToFill };
+            else SetResourceReference(BackgroundProperty, "BackgroundBrushKey");
+        }
+
+        /// <summary>Puts the buttons' text in the current language: at the start, and when the accounts come back after a page.</summary>
+        private void ShowTexts()
+        {
+            AddPortalButton.Content = LanguageManager.GetLanguageValue("AddUserMACString");
+            AddPlaylistButton.Content = LanguageManager.GetLanguageValue("AddUserPlaylistString");
+            EditButton.Content = LanguageManager.GetLanguageValue("EditString");
+            DeleteButton.Content = LanguageManager.GetLanguageValue("DeleteString");
+            SettingsButton.Content = LanguageManager.GetLanguageValue("SettingsString");
+            AboutButton.Content = LanguageManager.GetLanguageValue("AboutString");
+        }
 
         private void RefreshAccounts()
         {
@@ -201,11 +231,16 @@ namespace BelreRen
             return new LocalPlayer(null, null, live ?? throw new InvalidDataException("Not a playlist: " + location));
         });
 
-        private static Task<ISafeDictionary<string, List<M3UEntry>>> LoadPlaylistAsync(string location, string userAgent, string proxy,
-            string headers, string cookie, CancellationToken token) =>
-            File.Exists(location)
-                ? M3UFile.Instance.LoadFromFileAsync(location, token)
-                : M3UFile.Instance.LoadFromUrlAsync(location, userAgent, proxy, headers, cookie, token);
+        /// <summary>Reads a playlist file or link; the player shows the parser's channel count.</summary>
+        private static async Task<ISafeDictionary<string, List<M3UEntry>>> LoadPlaylistAsync(string location, string userAgent, string proxy,
+            string headers, string cookie, CancellationToken token)
+        {
+            var live = File.Exists(location)
+                ? await M3UFile.Instance.LoadFromFileAsync(location, token)
+                : await M3UFile.Instance.LoadFromUrlAsync(location, userAgent, proxy, headers, cookie, token);
+            AppSettings.TotalChannels = M3UFile.Instance.TotalChannels;
+            return live;
+        }
 
         /// <summary>
         /// Loads an account through its client: a MAC makes it a Stalker portal, a link with
@@ -244,6 +279,7 @@ namespace BelreRen
             try
             {
                 var player = await load(cancel.Token);
+                cancel.Token.ThrowIfCancellationRequested();
                 RemovePage();
                 AddPage(player);
             }
@@ -252,7 +288,7 @@ namespace BelreRen
                 RemovePage();
                 if (cancel.IsCancellationRequested) return;
                 AppSettings.Log.Write("Open failed: " + ex.Message);
-                var box = new Controls.MessageBox.MessageBox(ex.Message, "Error");
+                var box = new Controls.MessageBox.MessageBox(ex.Message, LanguageManager.GetLanguageValue("ErrorString"));
                 box.ResultClick += (_, _) => RemovePage();
                 AddPage(box);
             }

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using BelreRen.Classes;
 using iptv.Xtream.Entities;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace BelreRen
 {
@@ -37,15 +38,16 @@ namespace BelreRen
             }
         }
 
+        /// <summary>Reads, changes and writes the file; it never comes back to the caller's thread, so a caller may wait on it.</summary>
         private static async Task ChangeAsync(Action<Data> change)
         {
-            await Lock.WaitAsync();
+            await Lock.WaitAsync().ConfigureAwait(false);
             try
             {
                 var data = Read();
                 change(data);
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                await File.WriteAllTextAsync(FilePath, JsonConvert.SerializeObject(data, Formatting.Indented));
+                await File.WriteAllTextAsync(FilePath, JsonConvert.SerializeObject(data, Formatting.Indented)).ConfigureAwait(false);
             }
             finally
             {
@@ -54,6 +56,8 @@ namespace BelreRen
         }
 
         public static Task WriteFavoritesToFileAsync(string name, List<StalkerChannel> favorites) => ChangeAsync(d => d.Favorites[name] = favorites);
+
+        public static Task DeleteFavoritesAsync(string name) => ChangeAsync(d => d.Favorites.Remove(name));
 
         public static List<StalkerChannel> ReadFavorites(string name) => Read().Favorites.TryGetValue(name, out var list) ? list : null;
 
@@ -71,11 +75,23 @@ namespace BelreRen
             finally { Lock.Release(); }
         }
 
-        /// <summary>Takes a backup's data in place of the current; a file that is not a backup changes nothing.</summary>
+        /// <summary>
+        /// Takes a backup's data in place of the current; a file that is not a backup (not JSON,
+        /// or an object with neither list) changes nothing.
+        /// </summary>
         public static async Task RestoreDatabaseFromFile(string path)
         {
-            var data = JsonConvert.DeserializeObject<Data>(await File.ReadAllTextAsync(path));
-            if (data == null) return;
+            Data data;
+            try
+            {
+                var json = JObject.Parse(await File.ReadAllTextAsync(path));
+                if (json[nameof(Data.Favorites)] == null && json[nameof(Data.HideGroups)] == null) return;
+                data = json.ToObject<Data>();
+            }
+            catch (JsonException)
+            {
+                return;
+            }
             await ChangeAsync(d => { d.Favorites = data.Favorites ?? new(); d.HideGroups = data.HideGroups ?? new(); });
         }
     }

@@ -165,20 +165,23 @@ namespace libthemes.Interactivity
     public delegate void FilesDroppedEventHandler(object sender, FilesDroppedEventArgs e);
 
     /// <summary>
-    /// Attached to an element, raises FilesDropped with the paths of the files dropped on it.
+    /// Declared on an element (with AllowDrop="True"), raises FilesDropped with the paths of the
+    /// files dropped on it. A class handler, registered when the event's field is first used,
+    /// raises it once per drop from the element the files were dropped on, and it bubbles up.
     /// </summary>
     public static class FileDragDropBehavior
     {
         public static readonly RoutedEvent FilesDroppedEvent = EventManager.RegisterRoutedEvent(
             "FilesDropped", RoutingStrategy.Bubble, typeof(FilesDroppedEventHandler), typeof(FileDragDropBehavior));
 
+        static FileDragDropBehavior() =>
+            EventManager.RegisterClassHandler(typeof(UIElement), UIElement.DropEvent, new DragEventHandler(OnDrop));
+
         public static void AddFilesDroppedHandler(DependencyObject d, FilesDroppedEventHandler handler)
         {
             if (d is UIElement element)
             {
                 element.AllowDrop = true;
-                element.Drop -= OnDrop;
-                element.Drop += OnDrop;
                 element.AddHandler(FilesDroppedEvent, handler);
             }
         }
@@ -191,13 +194,17 @@ namespace libthemes.Interactivity
         private static void OnDrop(object sender, DragEventArgs e)
         {
             if (e.Data.GetData(DataFormats.FileDrop) is string[] files && sender is UIElement element)
+            {
+                e.Handled = true;
                 element.RaiseEvent(new FilesDroppedEventArgs(FilesDroppedEvent, element, files));
+            }
         }
     }
 
     /// <summary>
-    /// Attached to a list, lets a row be dragged onto another row: the item moves there in the
-    /// list's source and DropInitiated is raised.
+    /// Declared on a list (with AllowDrop="True"), lets a row be dragged onto another row: the
+    /// item moves there in the list's source and DropInitiated is raised. Class handlers,
+    /// registered when the event's field is first used, serve every list that sets AllowDrop itself.
     /// </summary>
     public static class RowDragDropBehavior
     {
@@ -206,30 +213,50 @@ namespace libthemes.Interactivity
 
         private static Point _start;
 
+        static RowDragDropBehavior()
+        {
+            var type = typeof(System.Windows.Controls.Primitives.Selector);
+            EventManager.RegisterClassHandler(type, UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) => _start = e.GetPosition((IInputElement)s)), true);
+            EventManager.RegisterClassHandler(type, UIElement.PreviewMouseMoveEvent, new MouseEventHandler(OnMouseMove));
+            EventManager.RegisterClassHandler(type, UIElement.DropEvent, new DragEventHandler(OnDrop));
+        }
+
+        /// <summary>The list that declared the behaviour: it sets AllowDrop itself, not by inheritance.</summary>
+        private static bool Declares(object sender, out System.Windows.Controls.Primitives.Selector list)
+        {
+            list = sender as System.Windows.Controls.Primitives.Selector;
+            return list != null && list.ReadLocalValue(UIElement.AllowDropProperty) is true;
+        }
+
+        private static void OnMouseMove(object sender, MouseEventArgs e)
+        {
+            if (!Declares(sender, out var list)) return;
+            var moved = e.GetPosition(list) - _start;
+            if (e.LeftButton == MouseButtonState.Pressed && list.SelectedItem != null &&
+                (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance))
+                DragDrop.DoDragDrop(list, new DataObject(typeof(RowDragDropBehavior), list.SelectedItem), DragDropEffects.Move);
+        }
+
+        private static void OnDrop(object sender, DragEventArgs e)
+        {
+            var item = e.Data.GetData(typeof(RowDragDropBehavior));
+            if (item == null || !Declares(sender, out var list)) return;
+            e.Handled = true;
+            var target = (e.OriginalSource as DependencyObject) is { } hit ? ItemsControl.ContainerFromElement(list, hit) : null;
+            var items = (list.ItemsSource as System.ComponentModel.ICollectionView)?.SourceCollection as System.Collections.IList ?? list.ItemsSource as System.Collections.IList;
+            var to = target == null || items == null ? -1 : items.IndexOf(list.ItemContainerGenerator.ItemFromContainer(target));
+            var from = items?.IndexOf(item) ?? -1;
+            if (from < 0 || to < 0 || from == to) return;
+            items.RemoveAt(from);
+            items.Insert(to, item);
+            list.RaiseEvent(new RoutedEventArgs(DropInitiatedEvent, list));
+        }
+
         public static void AddDropInitiatedHandler(DependencyObject d, RoutedEventHandler handler)
         {
-            if (d is not System.Windows.Controls.Primitives.Selector list) return;
-            list.AllowDrop = true;
-            list.PreviewMouseLeftButtonDown += (_, e) => _start = e.GetPosition(list);
-            list.PreviewMouseMove += (_, e) =>
-            {
-                var moved = e.GetPosition(list) - _start;
-                if (e.LeftButton == MouseButtonState.Pressed && list.SelectedItem != null &&
-                    (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance))
-                    DragDrop.DoDragDrop(list, new DataObject(typeof(RowDragDropBehavior), list.SelectedItem), DragDropEffects.Move);
-            };
-            list.Drop += (_, e) =>
-            {
-                var item = e.Data.GetData(typeof(RowDragDropBehavior));
-                var target = (e.OriginalSource as DependencyObject) is { } hit ? ItemsControl.ContainerFromElement(list, hit) : null;
-                var items = (list.ItemsSource as System.ComponentModel.ICollectionView)?.SourceCollection as System.Collections.IList ?? list.ItemsSource as System.Collections.IList;
-                var to = target == null || items == null ? -1 : items.IndexOf(list.ItemContainerGenerator.ItemFromContainer(target));
-                if (item == null || to < 0 || items.IndexOf(item) == to) return;
-                items.Remove(item);
-                items.Insert(to, item);
-                list.RaiseEvent(new RoutedEventArgs(DropInitiatedEvent, list));
-            };
-            list.AddHandler(DropInitiatedEvent, handler);
+            if (d is not UIElement element) return;
+            element.AllowDrop = true;
+            element.AddHandler(DropInitiatedEvent, handler);
         }
 
         public static void RemoveDropInitiatedHandler(DependencyObject d, RoutedEventHandler handler)

@@ -47,6 +47,30 @@ namespace BelreRen.Tests
         }
 
         [Fact]
+        public async Task LastFavouriteRemovedStaysRemoved()
+        {
+            AppSettings.ConfigMng.ConfigDir = Directory.CreateTempSubdirectory().FullName;
+            await Database.WriteFavoritesToFileAsync("acc", new List<StalkerChannel> { new StalkerChannel { name = "One" } });
+            await Database.DeleteFavoritesAsync("acc");
+            Assert.Null(Database.ReadFavorites("acc"));
+        }
+
+        [Theory]
+        [InlineData("{\"Volume\": 50, \"Accounts\": []}")]
+        [InlineData("not json at all")]
+        public async Task RestoreFromANonBackupFileChangesNothing(string text)
+        {
+            AppSettings.ConfigMng.ConfigDir = Directory.CreateTempSubdirectory().FullName;
+            await Database.WriteFavoritesToFileAsync("acc", new List<StalkerChannel> { new StalkerChannel { name = "One" } });
+            await Database.WriteHideGroupToFileAsync("acc", new List<string> { "Adult" });
+            var path = Path.Combine(AppSettings.ConfigMng.ConfigDir, "other.json");
+            File.WriteAllText(path, text);
+            await Database.RestoreDatabaseFromFile(path);
+            Assert.Equal("One", Database.ReadFavorites("acc")[0].name);
+            Assert.Equal(new[] { "Adult" }, Database.ReadHideGroups("acc"));
+        }
+
+        [Fact]
         public void SettingsAndPinSurviveARestart()
         {
             AppSettings.ConfigMng.ConfigDir = Directory.CreateTempSubdirectory().FullName;

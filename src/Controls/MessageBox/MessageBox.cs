@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using BelreRen.Language;
 using libthemes;
 
 namespace BelreRen.Controls.MessageBox
@@ -62,12 +63,12 @@ namespace BelreRen.Controls.MessageBox
         public event MsgBoxEventHandler ResultClick;
 
         public MessageBox(string message, string title)
-            : this(message, title, new[] { ("OK", MsgBoxResult.Yes) })
+            : this(message, title, new[] { (LanguageManager.GetLanguageValue("OkString"), MsgBoxResult.Yes) })
         {
         }
 
         public MessageBox(string message, string title, MsgBoxButtons buttons)
-            : this(message, title, new[] { ("Yes", MsgBoxResult.Yes), ("No", MsgBoxResult.No), ("Cancel", MsgBoxResult.Cancel) })
+            : this(message, title, new[] { (LanguageManager.GetLanguageValue("YesString"), MsgBoxResult.Yes), (LanguageManager.GetLanguageValue("NoString"), MsgBoxResult.No), (LanguageManager.GetLanguageValue("CancelString"), MsgBoxResult.Cancel) })
         {
         }
 
@@ -86,7 +87,6 @@ namespace BelreRen.Controls.MessageBox
 
             panel.Children.Add(row);
             Content = new Border { Background = new SolidColorBrush(Color.FromArgb(0xCC, 0, 0, 0)), Child = panel };
-            SetResourceReference(ForegroundProperty, "ForegroundBrushKey");
         }
 
         private void OnResult(MsgBoxResult result)

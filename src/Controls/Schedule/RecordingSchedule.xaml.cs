@@ -9,6 +9,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using BelreRen.Language;
 
 namespace BelreRen.Controls.Schedule
 {
@@ -24,6 +25,8 @@ namespace BelreRen.Controls.Schedule
         public RecordingSchedule()
         {
             InitializeComponent();
+            OkButton.Content = LanguageManager.GetLanguageValue("OkString");
+            CancelButton.Content = LanguageManager.GetLanguageValue("CancelString");
             var now = DateTime.Now;
             BoxIsStart.IsChecked = true;
             StartDatePicker.SelectedDate = now;

@@ -267,6 +267,7 @@ namespace BelreRen.Pages.Other
                     AppSettings.Main.SetBackgroundImage(!this._isBackgroundImage ? null : this.BackgroundImageLocation);
                 }
 
+                AppSettings.ConfigMng.Instance.IsBackgroundImage = this._isBackgroundImage;
                 this.RaisePropertyChanged("IsBackgroundImage");
             }
         }

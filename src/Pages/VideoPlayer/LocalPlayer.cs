@@ -494,8 +494,8 @@ namespace BelreRen.Pages.VideoPlayer
 
                 // Refresh makes the favourites view re-read the changed collection.
                 FavoriteSourceCollectionView.Refresh();
-                // GetSafeFileName turns the account name into a file name, used both for writing
-                // here and for the deleted path below.
+                // GetSafeFileName turns the account name into the database key, used both for
+                // writing here and for removing below.
                 var favName = AccountName.GetSafeFileName();
                 var isNotEmpty = _favoriteCollectionEntry.Count > 0;
                 // Saving needs both a usable file name and at least one favourite; with favourites
@@ -535,9 +535,9 @@ namespace BelreRen.Pages.VideoPlayer
                     // the user is not left on a hidden tab.
                     FavoriteTabItem.Visibility = Visibility.Collapsed;
                     LiveTabItem.IsSelected = true;
-                    // The file at ConfigDir/Favorites/<name>.json is removed rather than saved as
+                    // The account's favourites are removed from the database rather than saved as
                     // an empty list.
-                    Path.Combine(ConfigMng.ConfigDir, "Favorites", $"{favName}.json").FileDelete();
+                    await Database.DeleteFavoritesAsync(favName);
                 }
             }
         }
