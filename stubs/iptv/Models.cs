@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using iptv.Xtream.Entities;
 #if WINDOWS
@@ -47,14 +48,27 @@ namespace iptv.Models
         Other
     }
 
-    /// <summary>One row of a list: a channel, film, episode or category.</summary>
-    public class M3UEntry
+    /// <summary>One row of a list: a channel, film, episode or category. The logo, loaded after the row is shown, is announced.</summary>
+    public class M3UEntry : INotifyPropertyChanged
     {
+        private ImageSource _logo;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public int Index { get; set; }
         public string Title { get; set; }
         public string Url { get; set; }
         public string LogoUrl { get; set; }
-        public ImageSource Logo { get; set; }
+        public ImageSource Logo
+        {
+            get => _logo;
+            set
+            {
+                _logo = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Logo)));
+            }
+        }
+
         public double LogoSize { get; set; }
         public Visibility LogoVisible { get; set; }
         public Visibility FavoriteVisibility { get; set; }
@@ -73,7 +87,13 @@ namespace iptv.Models
         public int UseHttpTmpLink { get; set; }
         public UrlTypeEnum UrlType { get; set; }
 
-        public M3UEntry Clone() => (M3UEntry)MemberwiseClone();
+        /// <summary>A copy with no listeners of its own yet.</summary>
+        public M3UEntry Clone()
+        {
+            var copy = (M3UEntry)MemberwiseClone();
+            copy.PropertyChanged = null;
+            return copy;
+        }
     }
 
     /// <summary>What an account load gives the player page.</summary>

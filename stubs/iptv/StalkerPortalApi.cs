@@ -68,14 +68,38 @@ namespace iptv
             return true;
         }
 
+        /// <summary>
+        /// Without a link, the logged-in portal's account info. With one, the info of the account
+        /// the link names (the user and password of an Xtream-style …/live/USER/PASS/… link, or
+        /// of its query), asked of the link's server; null when the link names no account.
+        /// </summary>
         public async Task<StalkerUserInfo> GetUserInfoAsync(string url, CancellationToken token)
         {
             try
             {
-                var js = await CallAsync("type=account_info&action=get_main_info", token);
-                return new StalkerUserInfo { status = (string)js?["status"] ?? "1", exp_date = (string)js?["phone"] ?? (string)js?["end_date"] };
+                if (url == null)
+                {
+                    var js = await CallAsync("type=account_info&action=get_main_info", token);
+                    return new StalkerUserInfo { status = (string)js?["status"] ?? "1", exp_date = (string)js?["phone"] ?? (string)js?["end_date"] };
+                }
+                if (!Uri.TryCreate(url.Trim(), UriKind.Absolute, out var uri) || !uri.Scheme.StartsWith("http")) return null;
+                var query = System.Web.HttpUtility.ParseQueryString(uri.Query);
+                string user = query["username"], pass = query["password"];
+                var parts = uri.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries);
+                var at = Array.FindIndex(parts, p => p is "live" or "movie" or "series" or "timeshift");
+                if (string.IsNullOrEmpty(user) && at >= 0 && parts.Length > at + 3)
+                {
+                    user = Uri.UnescapeDataString(parts[at + 1]);
+                    pass = Uri.UnescapeDataString(parts[at + 2]);
+                }
+                if (string.IsNullOrEmpty(user) || pass == null) return null;
+                using var client = PortalHttp.Create(null, null, null, null);
+                var login = JToken.Parse(await client.GetStringAsync(
+                    $"{uri.GetLeftPart(UriPartial.Authority)}/player_api.php?username={Uri.EscapeDataString(user)}&password={Uri.EscapeDataString(pass)}", token));
+                var info = login["user_info"];
+                return info == null || (string)info["auth"] == "0" ? null : info.ToObject<StalkerUserInfo>();
             }
-            catch (Exception e) when (e is HttpRequestException or JsonException or TaskCanceledException)
+            catch (Exception e) when (e is HttpRequestException or JsonException or TaskCanceledException or InvalidCastException)
             {
                 return null;
             }
@@ -103,7 +127,8 @@ namespace iptv
                             Description = (string)x["description"],
                             UseHttpTmpLink = (int?)x["use_http_tmp_link"] ?? 0,
                             IsSeries = (x["series"] as JArray)?.Count > 0,
-                            StreamType = type == UrlTypeEnum.Live ? "live" : "vod",
+                            // The page drills a series, its seasons and episodes by the category id it reads here.
+                            StreamType = type == UrlTypeEnum.Live ? "live" : type == UrlTypeEnum.Series ? (string)x["category_id"] : "vod",
                             UrlType = type
                         });
                     var total = (int?)js["total_items"] ?? 0;
@@ -126,19 +151,33 @@ namespace iptv
         public Task<PlaylistData> GetVodOrderedAsync(string categoryId, int mode, CancellationToken token) =>
             OrderedAsync("type=vod&action=get_ordered_list&category=" + Uri.EscapeDataString(categoryId ?? "*"), UrlTypeEnum.Vod, token);
 
-        public Task<PlaylistData> GetSeriesOrderedAsync(string seriesName, string seriesId, string categoryId, int mode, CancellationToken token) =>
-            OrderedAsync("type=series&action=get_ordered_list&category=" + Uri.EscapeDataString(categoryId ?? "*")
-                         + (string.IsNullOrEmpty(seriesId) ? "" : "&movie_id=" + Uri.EscapeDataString(seriesId)), UrlTypeEnum.Series, token);
+        /// <summary>
+        /// At mode 1 (the page's first level) the series of a category; at mode 2 the seasons of
+        /// the series whose id is given; from mode 3 the episodes of the season whose id
+        /// ("SERIES:SEASON") is given.
+        /// </summary>
+        public Task<PlaylistData> GetSeriesOrderedAsync(string seriesName, string seriesId, string categoryId, int mode, CancellationToken token)
+        {
+            var ids = (seriesId ?? "").Split(':');
+            var query = "type=series&action=get_ordered_list&category=" + Uri.EscapeDataString(categoryId ?? "*");
+            if (mode >= 2)
+                query += "&movie_id=" + Uri.EscapeDataString(ids[0]) + "&season_id=" + Uri.EscapeDataString(mode > 2 && ids.Length > 1 ? ids[1] : "0") + "&episode_id=0";
+            return OrderedAsync(query, UrlTypeEnum.Series, token);
+        }
 
-        /// <summary>Asks the portal for a playable link; null when it gives none.</summary>
+        /// <summary>
+        /// Asks the portal for a playable link; null when it gives none. A channel's link, live or
+        /// archived, comes with the channel's (id's) short guide. A command may come escaped already.
+        /// </summary>
         public async Task<PlayEntry> CreateLinkAsync(UrlTypeEnum type, string cmd, string series, string id, string protocol, CancellationToken token)
         {
             try
             {
                 var kind = type == UrlTypeEnum.Live ? "itv" : type == UrlTypeEnum.TvArchive ? "tv_archive" : "vod";
-                var js = await CallAsync($"type={kind}&action=create_link&cmd={Uri.EscapeDataString(cmd ?? "")}&series={Uri.EscapeDataString(series ?? "")}&forced_storage=0&disable_ad=0&download=0", token);
+                var js = await CallAsync($"type={kind}&action=create_link&cmd={Uri.EscapeDataString(Uri.UnescapeDataString(cmd ?? ""))}&series={Uri.EscapeDataString(series ?? "")}&forced_storage=0&disable_ad=0&download=0", token);
                 var link = (string)js?["cmd"];
-                return string.IsNullOrWhiteSpace(link) ? null : new PlayEntry(FixUrl(link), null);
+                if (string.IsNullOrWhiteSpace(link)) return null;
+                return new PlayEntry(FixUrl(link), type is UrlTypeEnum.Live or UrlTypeEnum.TvArchive ? await GetShortEpgAsync(id, token) : null);
             }
             catch (Exception e) when (e is HttpRequestException or JsonException or TaskCanceledException or InvalidCastException)
             {

@@ -89,10 +89,10 @@ namespace iptv.Xtream
         public Task<PlaylistData> GetXtreamVodAsync(string categoryId, CancellationToken token) =>
             StreamsAsync("get_vod_streams", categoryId, UrlTypeEnum.Vod, token);
 
-        /// <summary>Up to mode 2 the series of a category; from mode 3 the episodes of the series whose id is given.</summary>
+        /// <summary>At mode 1 (the page's first level) the series of a category; from mode 2 the episodes of the series whose id is given.</summary>
         public async Task<PlaylistData> GetXtreamSeriesAsync(string categoryId, int mode, CancellationToken token)
         {
-            if (mode < 3) return await StreamsAsync("get_series", categoryId, UrlTypeEnum.Series, token);
+            if (mode < 2) return await StreamsAsync("get_series", categoryId, UrlTypeEnum.Series, token);
             try
             {
                 var info = await GetAsync("get_series_info&series_id=" + Uri.EscapeDataString(categoryId), token);
@@ -118,7 +118,8 @@ namespace iptv.Xtream
         }
 
         /// <summary>The stream link: live/ with the extension given, movie/ and series/ with theirs,
-        /// timeshift/ for an archive link whose start time follows the id after a '|'.</summary>
+        /// timeshift/ for an archive link whose start time follows the id after a '|'. A saved link
+        /// of a live stream (a favourite, which keeps only the stream id) is the channel's live/ .ts link.</summary>
         public string GenerateUrlFrom(string id, UrlTypeEnum type, string streamType, string extension)
         {
             switch (type)
@@ -128,6 +129,7 @@ namespace iptv.Xtream
                 case UrlTypeEnum.TvArchive:
                     var parts = id.Split('|');
                     return $"{_base}/timeshift/{_user}/{_pass}/{(parts.Length > 2 ? parts[2] : "60")}/{(parts.Length > 1 ? parts[1] : "")}/{parts[0]}.ts";
+                case UrlTypeEnum.Url when streamType == "live": return $"{_base}/live/{_user}/{_pass}/{id}.ts";
                 default: return $"{_base}/live/{_user}/{_pass}/{id}.{extension}";
             }
         }

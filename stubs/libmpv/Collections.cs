@@ -151,9 +151,18 @@ namespace libmpv.Extensions
             source == null ? default : match == null ? source.FirstOrDefault() : source.FirstOrDefault(match);
 
         /// <summary>Runs the action on each item, at most degree at a time, until the token is cancelled.</summary>
-        public static Task ParallelForEachAsync<T>(this IEnumerable<T> source, Func<T, CancellationToken, Task> action, int degree, CancellationToken token = default) =>
-            Parallel.ForEachAsync(source.ToList(), new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, degree), CancellationToken = token },
-                async (item, t) => await action(item, t));
+        public static async Task ParallelForEachAsync<T>(this IEnumerable<T> source, Func<T, CancellationToken, Task> action, int degree, CancellationToken token = default)
+        {
+            try
+            {
+                await Parallel.ForEachAsync(source.ToList(), new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, degree), CancellationToken = token },
+                    async (item, t) => await action(item, t));
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                // A cancelled pass simply stops.
+            }
+        }
 
         /// <summary>Calls the action with each item until the stop condition, asked after each call, is true.</summary>
         public static void ForEachStoppable<T>(this IEnumerable<T> source, Action<T> action, Func<bool> stop)

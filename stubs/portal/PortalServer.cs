@@ -112,15 +112,55 @@ namespace Portal
             else if (action == "get_all_channels") js = new JObject { ["data"] = Read("stalker/itv.json") };
             else if (action == "get_ordered_list")
             {
-                var list = type == "itv" ? Where(Read("stalker/itv.json"), "tv_genre_id", query["genre"]) : Where(Read($"stalker/{type}.json"), "category_id", query["category"]);
+                var list = type == "itv" ? Where(Read("stalker/itv.json"), "tv_genre_id", query["genre"])
+                    : type == "series" && query["movie_id"] != null ? SeriesPart(query["movie_id"], query["season_id"])
+                    : Where(Read($"stalker/{type}.json"), "category_id", query["category"]);
                 var page = int.TryParse(query["p"], out var p) && p > 0 ? p : 1;
                 js = new JObject { ["total_items"] = list.Count, ["max_page_items"] = PageSize, ["data"] = new JArray(list.Skip((page - 1) * PageSize).Take(PageSize)) };
             }
-            else if (action == "create_link") js = new JObject { ["cmd"] = query["cmd"] + (query["cmd"]!.Contains('?') ? "&" : "?") + "play_token=" + _token };
+            else if (action == "create_link") js = new JObject { ["cmd"] = CreateLink(type, query["cmd"], query["series"]) };
             else if (action == "get_short_epg") js = Read("stalker/epg.json")[query["ch_id"] ?? ""] ?? new JArray();
             else if (action == "get_simple_data_table") js = new JObject { ["data"] = Read("stalker/epg.json")[query["ch_id"] ?? ""] ?? new JArray() };
             else js = null;
             return new JObject { ["js"] = js }.ToString();
+        }
+
+        /// <summary>A series' seasons (season 0 asked) or one season's episodes, each with the series' category.</summary>
+        private JArray SeriesPart(string movieId, string seasonId)
+        {
+            var series = Read("stalker/series.json").FirstOrDefault(s => (string)s["id"] == movieId);
+            var seasons = series?["seasons"] ?? new JArray();
+            if (string.IsNullOrEmpty(seasonId) || seasonId == "0")
+                return new JArray(seasons.Select(s => new JObject { ["id"] = s["id"], ["name"] = s["name"], ["cmd"] = s["cmd"], ["series"] = s["series"], ["category_id"] = series!["category_id"] }));
+            var season = seasons.FirstOrDefault(s => (string)s["id"] == movieId + ":" + seasonId);
+            return new JArray((season?["series"] ?? new JArray()).Select(n => new JObject
+                { ["id"] = (string)n, ["name"] = "Episode " + n, ["cmd"] = season!["cmd"], ["category_id"] = series!["category_id"] }));
+        }
+
+        /// <summary>
+        /// The link for a command, with the play token: an archived programme ("auto /media/ID.mpg"
+        /// whose guide entry is marked for the archive) gets the archive's link, a season's command
+        /// the episode asked for (series=N) if the season has it, anything else the command itself.
+        /// Null when there is nothing to play.
+        /// </summary>
+        private string? CreateLink(string? type, string? cmd, string? episode)
+        {
+            if (string.IsNullOrEmpty(cmd)) return null;
+            if (type == "tv_archive")
+            {
+                var id = Path.GetFileNameWithoutExtension(cmd.Split(' ').Last());
+                var programme = Read("stalker/epg.json").Children<JProperty>().SelectMany(c => c.Value)
+                    .FirstOrDefault(x => (string)x["id"] == id && (int?)x["mark_archive"] == 1);
+                if (programme == null) return null;
+                cmd = $"ffmpeg {Prefix}archive/{programme["ch_id"]}/{programme["start_timestamp"]}.mpg";
+            }
+            var season = Read("stalker/series.json").SelectMany(s => s["seasons"] ?? new JArray()).FirstOrDefault(s => (string)s["cmd"] == cmd);
+            if (season != null)
+            {
+                if (!season["series"]!.Any(n => (string)n == episode)) return null;
+                cmd += "?series=" + episode;
+            }
+            return cmd + (cmd.Contains('?') ? "&" : "?") + "play_token=" + _token;
         }
 
         public void Dispose() => _listener.Close();

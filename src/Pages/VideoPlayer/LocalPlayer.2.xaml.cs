@@ -180,9 +180,9 @@ namespace BelreRen.Pages.VideoPlayer
 				}
 				else
 				{
-					// With no configured agent, Xtream gets one fixed default string and every
-					// other portal type gets the other.
-					_stbUserAgent = ((AccountType != PortalType.Xtream) ? "Mozilla/5.0 (Linux; Android 10) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/102.0.5005.78 Mobile Safari/537.36" : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
+					// With no configured agent, a Stalker portal gets the MAG set-top-box string
+					// and every other portal type gets the Android browser one.
+					_stbUserAgent = ((AccountType != PortalType.StalkerPortal) ? "Mozilla/5.0 (Linux; Android 10) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/102.0.5005.78 Mobile Safari/537.36" : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
 				}
 				string playerUserAgent = account.PlayerUserAgent.TrimFast();
 				// The player agent is cleaned the same way and falls back to a fixed default when
@@ -262,8 +262,8 @@ namespace BelreRen.Pages.VideoPlayer
 					{
 						FavoriteTabItem.Visibility = Visibility.Collapsed;
 					}
-					// Only Xtream accounts get the reload and timetable buttons.
-					if (AccountType == PortalType.Xtream)
+					// Only Stalker portals get the reload and timetable buttons.
+					if (AccountType == PortalType.StalkerPortal)
 					{
 						ReloadAccountButton.Visibility = Visibility.Visible;
 						TimeTableButton.Visibility = Visibility.Visible;

@@ -4,7 +4,7 @@
  * state actually applied, then resizes the player to match. UpdateEpgTimeTable fills the timetable
  * either from _epgDictionary or by fetching up to four days from StalkerPortalApi. The cache is
  * keyed by entry.Id and stamped with today's UTC date. Picking a timetable item builds a new
- * Stalker M3UEntry and hands it to PlayAsync. InitializeEvent hooks player events and applies the
+ * archive (TvArchive) M3UEntry and hands it to PlayAsync. InitializeEvent hooks player events and applies the
  * user agent, timeout, aspect ratio and proxy from the saved settings.
  */
 using iptv;
@@ -236,7 +236,7 @@ namespace BelreRen.Pages.VideoPlayer
         }
 
         /// <summary>
-        /// Plays a past programme by building a Stalker-type entry for the selected item and
+        /// Plays a past programme by building an archive (TvArchive) entry for the selected item and
         /// calling PlayAsync without awaiting it.
         /// </summary>
         private void EpgTimeTableView_OnSelectedItem(object sender, EpgDataTableEventArgs e)
@@ -258,7 +258,7 @@ namespace BelreRen.Pages.VideoPlayer
             // The index is placed past the live list, so 50 live entries give Index 51.
             var lastIndex = _liveCollectionEntry.Count + 1;
 
-            const UrlTypeEnum urlType = UrlTypeEnum.Stalker;
+            const UrlTypeEnum urlType = UrlTypeEnum.TvArchive;
             // The percent-encoded value spells "auto /media/<id>.mpg" using the item's id.
             var stalkerUrl = $@"auto%20%2Fmedia%2F{item.id}.mpg";
             PlayAsync(new M3UEntry

@@ -455,10 +455,10 @@ namespace BelreRen.Pages.VideoPlayer
             PlayStackPanel.Margin = _logoWidth < 770
                 ? new Thickness(0, 0, _logoWidth / 10.0, 10)
                 : new Thickness(0, 0, 0, 10);
-            // The timetable button also stays hidden for any account type other than Xtream,
-            // whatever the width.
+            // The timetable button also stays hidden for any account type other than a Stalker
+            // portal, whatever the width.
             TimeTableButton.Visibility =
-                _logoWidth < 700 || AccountType != PortalType.Xtream
+                _logoWidth < 700 || AccountType != PortalType.StalkerPortal
                     ? Visibility.Collapsed
                     : Visibility.Visible;
             RepeatButton.Visibility = _logoWidth < 640 ? Visibility.Collapsed : Visibility.Visible;
