@@ -112,10 +112,13 @@ namespace BelreRen
         /// <summary>Keeps the display on until the pages are closed.</summary>
         public static void DisableScreenSaver() => SetThreadExecutionState(EsContinuous | EsSystemRequired | EsDisplayRequired);
 
-        /// <summary>Applies the screen state to the window and returns the one applied.</summary>
+        private static Size? _sizeBeforePip;
+
+        /// <summary>Applies the screen state to the window and returns the one applied; Normal gives back the size the window had before PiP.</summary>
         public static ScreenState SwitchState(ScreenState state, bool isPip)
         {
             var window = Main;
+            if (state == ScreenState.PiP) _sizeBeforePip ??= new Size(window.Width, window.Height);
             window.Topmost = state == ScreenState.PiP;
             window.WindowStyle = state == ScreenState.Normal ? WindowStyle.SingleBorderWindow : WindowStyle.None;
             window.WindowState = state == ScreenState.Fullscreen ? WindowState.Maximized : WindowState.Normal;
@@ -123,6 +126,12 @@ namespace BelreRen
             {
                 window.Width = 480;
                 window.Height = 270;
+            }
+            else if (state == ScreenState.Normal && _sizeBeforePip is { } size)
+            {
+                window.Width = size.Width;
+                window.Height = size.Height;
+                _sizeBeforePip = null;
             }
             return state;
         }
@@ -219,10 +228,14 @@ namespace BelreRen
                 _ = OpenPlaylistAsync(e.Files[0]);
         }
 
-        /// <summary>Opens a playlist file or link without an account; a single media file plays alone.</summary>
+        /// <summary>
+        /// Opens a playlist file or link without an account; a media file or link (its extension
+        /// in Constants.DropFormats), or anything that is not a playlist, plays alone.
+        /// </summary>
         public Task OpenPlaylistAsync(string location) => RunLoadingAsync(async token =>
         {
-            var live = await LoadPlaylistAsync(location, AppSettings.AppUserAgent, null, null, null, token);
+            var isMedia = Constants.DropFormats.Contains(Path.GetExtension(location.Split('?')[0]).ToUpperInvariant());
+            var live = isMedia ? null : await LoadPlaylistAsync(location, AppSettings.AppUserAgent, null, null, null, token);
             if (live == null && (File.Exists(location) || Uri.IsWellFormedUriString(location, UriKind.Absolute)))
             {
                 live = new SafeDictionary<string, List<M3UEntry>>();

@@ -19,6 +19,9 @@ namespace iptv
         /// <summary>The key under which a playlist with groups keeps its list of groups.</summary>
         public const string GroupsName = "#GROUPS#";
 
+        /// <summary>The group, and its id, of the entries that name none.</summary>
+        private const string Ungrouped = "Other";
+
         private static readonly Regex Attribute = new Regex("([\\w-]+)=\"([^\"]*)\"", RegexOptions.Compiled);
 
         public static M3UFile Instance { get; } = new M3UFile();
@@ -74,8 +77,7 @@ namespace iptv
                     var attributes = Attribute.Matches(info ?? "").ToDictionary(m => m.Groups[1].Value.ToLowerInvariant(), m => m.Groups[2].Value);
                     var comma = info == null ? -1 : info.LastIndexOf(',');
                     var title = comma >= 0 ? info.Substring(comma + 1).Trim() : Path.GetFileName(line);
-                    attributes.TryGetValue("group-title", out var group);
-                    group ??= "";
+                    if (!attributes.TryGetValue("group-title", out var group) || group.Length == 0) group = Ungrouped;
                     if (!groups.TryGetValue(group, out var list))
                     {
                         groups[group] = list = new List<M3UEntry>();
@@ -100,10 +102,10 @@ namespace iptv
             if (order.Count == 0) return null;
             TotalChannels = groups.Values.Sum(l => l.Count);
             var result = new SafeDictionary<string, List<M3UEntry>>();
-            if (order.Count > 1 || order[0].Length > 0)
+            if (order.Count > 1 || order[0] != Ungrouped)
                 result.Add(GroupsName, order.Select((g, i) => new M3UEntry
                 {
-                    Index = i + 1, Title = g.Length > 0 ? g : "Other", Id = g, LogoSize = LogoSize, UrlType = UrlTypeEnum.Index
+                    Index = i + 1, Title = g, Id = g, LogoSize = LogoSize, UrlType = UrlTypeEnum.Index
                 }).ToList());
             foreach (var group in order) result.Add(group, groups[group]);
             return result;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -92,7 +93,7 @@ namespace libmpv.Player
         void Resume();
         void Stop();
         void Quit();
-        Task SeekAsync(double seconds, bool forward);
+        Task SeekAsync(double seconds, bool backward);
         void AddSubtitle(string path);
         void RemoveSubtitle();
         void ShowText(string text, string duration);
@@ -128,9 +129,20 @@ namespace libmpv.Player
         public int OsdBorderSize { get; set; }
         public bool IsDeinterlace { get; set; }
         public string AudioDevice { get; set; } = "auto";
-        public string AudioTrack { get; set; } = "1";
-        public string VideoTrack { get; set; } = "1";
-        public string SubtitleTrack { get; set; } = "no";
+        private readonly Dictionary<TrackType, string> _tracks = new Dictionary<TrackType, string>();
+        public string AudioTrack { get => Track(TrackType.Audio, "1"); set => SelectTrack(TrackType.Audio, value); }
+        public string VideoTrack { get => Track(TrackType.Video, "1"); set => SelectTrack(TrackType.Video, value); }
+        public string SubtitleTrack { get => Track(TrackType.Subtitle, "no"); set => SelectTrack(TrackType.Subtitle, value); }
+
+        /// <summary>The current track of a type, as the track list's value (what the page compares).</summary>
+        private string Track(TrackType type, string none) => _tracks.TryGetValue(type, out var id) ? id : none;
+
+        /// <summary>Selects the track the page names by its key (a menu header), or by its value.</summary>
+        private void SelectTrack(TrackType type, string name)
+        {
+            var match = TrackList.TryGetValue(type, out var list) ? list.FirstOrDefault(t => t.Key == name || t.Value == name) : default;
+            _tracks[type] = match.Key != null ? match.Value : name;
+        }
         public double Brightness { get; set; }
         public double Contrast { get; set; }
         public double Hue { get; set; }
@@ -165,12 +177,17 @@ namespace libmpv.Player
 
         public List<AudioDevice> AudioDeviceList() => new List<AudioDevice> { new AudioDevice { name = "auto", description = "Autoselect device" } };
 
-        /// <summary>Opens the url: a local file that does not exist, or an empty url, raises MediaError.</summary>
+        /// <summary>
+        /// Opens the url: a local file that does not exist, or an empty url, raises MediaError
+        /// after Load has returned, as a player reports a failure from its own events.
+        /// </summary>
         public void Load(string url, string title, bool play)
         {
             if (string.IsNullOrWhiteSpace(url) || (!url.Contains("://") && !File.Exists(url)))
             {
-                MediaError?.Invoke(this, new MpvErrorEventArgs("Failed to open " + url));
+                var error = new MpvErrorEventArgs("Failed to open " + url);
+                (Application.Current?.Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher)
+                    .BeginInvoke(new Action(() => MediaError?.Invoke(this, error)), System.Windows.Threading.DispatcherPriority.Background);
                 return;
             }
 
@@ -179,6 +196,7 @@ namespace libmpv.Player
             IsMediaLoaded = true;
             IsPlaying = play || AutoPlay;
             _position = 0;
+            _tracks.Clear();
             TrackList.Clear();
             TrackList[TrackType.Video] = new List<KeyValuePair<string, string>> { new("Video 1", "1") };
             TrackList[TrackType.Audio] = new List<KeyValuePair<string, string>> { new("Audio 1", "1") };
@@ -221,9 +239,10 @@ namespace libmpv.Player
 
         public void Quit() => Stop();
 
-        public Task SeekAsync(double seconds, bool forward)
+        /// <summary>Moves the position by the seconds, back when the flag is set (the page's Left key).</summary>
+        public Task SeekAsync(double seconds, bool backward)
         {
-            Position += forward ? seconds : -seconds;
+            Position += backward ? -seconds : seconds;
             return Task.CompletedTask;
         }
 

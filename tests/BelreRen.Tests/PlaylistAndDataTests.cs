@@ -18,10 +18,12 @@ namespace BelreRen.Tests
         public async Task M3UFileLoadsGroupsAndEntries()
         {
             var path = Path.GetTempFileName();
-            File.WriteAllText(path, "#EXTM3U\n#EXTINF:-1 tvg-id=\"a\" tvg-logo=\"http://l/a.png\" group-title=\"News\",One\nhttp://s/1.ts\n#EXTINF:-1 group-title=\"Sport\",Two\nhttp://s/2.ts\n");
+            File.WriteAllText(path, "#EXTM3U\n#EXTINF:-1 tvg-id=\"a\" tvg-logo=\"http://l/a.png\" group-title=\"News\",One\nhttp://s/1.ts\n#EXTINF:-1 group-title=\"Sport\",Two\nhttp://s/2.ts\n#EXTINF:-1,Three\nhttp://s/3.ts\n");
             var dict = await M3UFile.Instance.LoadFromFileAsync(path, CancellationToken.None);
             Assert.True(dict.TryGetValue(M3UFile.GroupsName, out var groups));
-            Assert.Equal(new[] { "News", "Sport" }, groups.ConvertAll(g => g.Title));
+            Assert.Equal(new[] { "News", "Sport", "Other" }, groups.ConvertAll(g => g.Title));
+            // An entry without a group is keyed by its group's non-empty id.
+            Assert.Equal("http://s/3.ts", dict[groups[2].Id][0].Url);
             Assert.Equal("http://s/1.ts", dict["News"][0].Url);
             Assert.Equal("http://l/a.png", dict["News"][0].LogoUrl);
         }

@@ -91,6 +91,7 @@ namespace BelreRen.Pages.VideoPlayer
 			_fileFolderBitmapLogo = new BitmapImage(new Uri("pack://application:,,,/Icons/FileFolder.png", UriKind.Absolute));
 			_notAvailableBitmapLogo = new BitmapImage(new Uri("pack://application:,,,/Icons/NotAvailable.png", UriKind.Absolute));
 			_contextMenuAspectDefault = LanguageManager.GetLanguageValue("PlayerContextMenuAspectDefault");
+			AspectDefaultItem.Header = _contextMenuAspectDefault;
 			_playerVolumeString = LanguageManager.GetLanguageValue("PlayerVolumeString");
 			_playerGenreString = LanguageManager.GetLanguageValue("PlayerGenreString");
 			_playerCategoryString = LanguageManager.GetLanguageValue("PlayerCategoryString");
@@ -129,8 +130,8 @@ namespace BelreRen.Pages.VideoPlayer
 			_playerVideoZoom = LanguageManager.GetLanguageValue("PlayerVideoZoomString");
 			_playerDeinterlace = LanguageManager.GetLanguageValue("PlayerDeinterlaceString");
 			_playerContextMenuSubtitle = LanguageManager.GetLanguageValue("PlayerContextMenuSubtitle");
-			// The timetable button starts hidden and is made visible further down only for Xtream
-			// accounts.
+			// The timetable button starts hidden and is made visible further down only for Stalker
+			// portals.
 			TimeTableButton.Visibility = Visibility.Collapsed;
 			_sbAcountNotification = this.GetStoryboardResource<Storyboard>("AcountNotification");
 			_sbShowNotification = this.GetStoryboardResource<Storyboard>("ShowNotification");
@@ -376,6 +377,7 @@ namespace BelreRen.Pages.VideoPlayer
 			}
 			_screenState = ScreenState.Normal;
 			SearchBoxClearCommand = new RelayCommand(SearchBoxClear);
+			RaisePropertyChanged(nameof(SearchBoxClearCommand));
 		}
 
 		/// <summary>
