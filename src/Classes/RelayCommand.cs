@@ -90,7 +90,7 @@ namespace BelreRen.Classes
         /// Runs the command's logic
         /// </summary>
         /// <param name="parameter">The command parameter</param>
-        public void Execute(object parameter) => _execute((T)parameter);
+        public void Execute(object parameter) => _execute(parameter is null ? default : (T)parameter);
 
         /// <summary>
         /// Gets whether or not the command can run
@@ -98,7 +98,7 @@ namespace BelreRen.Classes
         /// <param name="parameter">The command parameter</param>
         /// <returns>True if the command can be executed, false if otherwise</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public bool CanExecute(T parameter) => _canExecute?.Invoke(parameter) == true;
+        public bool CanExecute(T parameter) => _canExecute?.Invoke(parameter) != false;
 
         /// <summary>
         /// Gets whether or not the command can run
@@ -106,7 +106,7 @@ namespace BelreRen.Classes
         /// <param name="parameter">The command parameter</param>
         /// <returns>True if the command can be executed, false if otherwise</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public bool CanExecute(object parameter) => _canExecute?.Invoke((T)parameter) == true;
+        public bool CanExecute(object parameter) => CanExecute(parameter is null ? default : (T)parameter);
     }
 
     /// <summary>

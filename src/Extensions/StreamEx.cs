@@ -67,7 +67,7 @@ namespace BelreRen.Extensions
                     }
                 }
             }
-            catch { }
+            catch { buff = null; }
             finally
             {
                 fs?.Close();

@@ -117,7 +117,7 @@ namespace BelreRen.Controls.OpenDialog
                 // FirstOrDefault is '\0', selects item 1 (POST).
                 cbRequestMethod.SelectedItem = account.RequestMethod.FirstOrDefault() == 'G' ? cbRequestMethod.Items[0] : cbRequestMethod.Items[1];
 
-                PosterPath = account.Logo;
+                var posterPath = PosterPath = account.Logo;
                 if (PosterPath.IsNotEmpty())
                 {
                     // The image is loaded off the UI thread, and controls are touched only inside
@@ -125,9 +125,11 @@ namespace BelreRen.Controls.OpenDialog
                     // thread.
                     System.Threading.Tasks.Task.Run(async () =>
                     {
-                        var image = await PosterPath.LoadImage();
+                        var image = await posterPath.LoadImage();
                         DispatcherHelper.InvokeOnUI(() =>
                         {
+                            // A later pick or reset has replaced this path, so this load is dropped.
+                            if (PosterPath != posterPath) return;
                             if (image is not null)
                             {
                                 ViewboxPoster.Visibility = Visibility.Collapsed;
@@ -445,14 +447,16 @@ namespace BelreRen.Controls.OpenDialog
             {
                 // PosterPath is set before the load finishes, then cleared again if the file
                 // cannot be loaded.
-                PosterPath = ofdPoster.FileName;
+                var posterPath = PosterPath = ofdPoster.FileName;
                 // Same background load and fallback as in the constructor: an unreadable file
                 // restores the placeholder and leaves no logo.
                 System.Threading.Tasks.Task.Run(async () =>
                 {
-                    var image = await PosterPath.LoadImage();
+                    var image = await posterPath.LoadImage();
                     DispatcherHelper.InvokeOnUI(() =>
                     {
+                        // A later pick or reset has replaced this path, so this load is dropped.
+                        if (PosterPath != posterPath) return;
                         if (image is not null)
                         {
                             ViewboxPoster.Visibility = Visibility.Collapsed;

@@ -108,17 +108,19 @@ namespace BelreRen.Controls.OpenDialog
                 tbHttpCookie.Text = account.Cookie;
                 tbHttpProxy.Text = account.HttpProxy;
 
-                PosterPath = account.Logo;
+                var posterPath = PosterPath = account.Logo;
                 if (PosterPath.IsNotEmpty())
                 {
                     // The image is loaded off the UI thread, and only the control updates are
                     // marshalled back through DispatcherHelper.InvokeOnUI.
                     Task.Run(async () =>
                     {
-                        var imageSource = await BitmapExtensions.LoadImage(PosterPath);
+                        var imageSource = await BitmapExtensions.LoadImage(posterPath);
 
                         DispatcherHelper.InvokeOnUI(() =>
                         {
+                            // A later pick or reset has replaced this path, so this load is dropped.
+                            if (PosterPath != posterPath) return;
                             if (imageSource != null)
                             {
                                 ViewboxPoster.Visibility = Visibility.Hidden;
@@ -337,13 +339,15 @@ namespace BelreRen.Controls.OpenDialog
             {
                 // PosterPath is set before loading starts and is cleared in the UI callback if the
                 // file does not give an image.
-                PosterPath = openDialog.FileName;
+                var posterPath = PosterPath = openDialog.FileName;
                 Task.Run(async () =>
                 {
-                    var imageSource = await BitmapExtensions.LoadImage(PosterPath);
+                    var imageSource = await BitmapExtensions.LoadImage(posterPath);
 
                     DispatcherHelper.InvokeOnUI(() =>
                     {
+                        // A later pick or reset has replaced this path, so this load is dropped.
+                        if (PosterPath != posterPath) return;
                         if (imageSource != null)
                         {
                             ViewboxPoster.Visibility = Visibility.Hidden;

@@ -640,9 +640,9 @@ namespace BelreRen.Pages.Other
                 var currentDatabase = Path.Combine(filePath, Constants.DataBaseName);
                 var newDatabase = Path.Combine(folderPath, Constants.DataBaseName);
 
-                // File.Move throws if the target file already exists. Any exception here is
-                // swallowed, and one thrown by the config move skips the database move, so the
-                // user sees no error.
+                // The config move replaces a config file already in the new folder, such as one
+                // the settings write may have made there. The database move throws if its target
+                // file already exists. Any exception here is swallowed, so the user sees no error.
                 try
                 {
                     if (!Directory.Exists(folderPath))
@@ -652,7 +652,7 @@ namespace BelreRen.Pages.Other
 
                     if (File.Exists(currentConfig))
                     {
-                        File.Move(currentConfig, newConfig);
+                        File.Move(currentConfig, newConfig, true);
                     }
 
                     if (File.Exists(currentDatabase))

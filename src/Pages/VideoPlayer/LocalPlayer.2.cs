@@ -223,8 +223,9 @@ namespace BelreRen.Pages.VideoPlayer
                 _magCancelToken.Dispose();
                 _magCancelToken = null;
             }
-            _magCancelToken = new CancellationTokenSource();
-            _logoCancelToken = new CancellationTokenSource();
+            // Kept as locals too, so the worker releases only this load's sources, not a later one's.
+            var magCancelToken = _magCancelToken = new CancellationTokenSource();
+            var logoCancelToken = _logoCancelToken = new CancellationTokenSource();
             var pleaseWait = new PleaseWait();
             // The cancel button cancels both tokens, which stops the fetch, the grid fill and the
             // logo pass, and then removes the overlay on the UI thread.
@@ -317,26 +318,26 @@ namespace BelreRen.Pages.VideoPlayer
                 });
                 // Once the fill is done, the load token is cancelled and released so that the next
                 // load starts with a fresh one.
-                if (_magCancelToken != null && !_magCancelToken.IsCancellationRequested)
+                if (_magCancelToken == magCancelToken && !magCancelToken.IsCancellationRequested)
                 {
-                    _magCancelToken.Cancel(false);
+                    magCancelToken.Cancel(false);
                     await Task.Delay(100);
-                    _magCancelToken.Dispose();
-                    _magCancelToken = null;
+                    magCancelToken.Dispose();
+                    if (_magCancelToken == magCancelToken) _magCancelToken = null;
                 }
                 // Logos are loaded only when they are enabled and the load was not cancelled.
                 // Otherwise the logo token is cancelled if needed, disposed and cleared.
-                if (IsLogoEnabled && _logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
-                    await UpdateLogo(UrlTypeEnum.Live, _logoCancelToken.Token);
-                else if (_logoCancelToken != null)
+                if (IsLogoEnabled && _logoCancelToken == logoCancelToken && !logoCancelToken.IsCancellationRequested)
+                    await UpdateLogo(UrlTypeEnum.Live, logoCancelToken.Token);
+                else if (_logoCancelToken == logoCancelToken)
                 {
-                    if (!_logoCancelToken.IsCancellationRequested)
+                    if (!logoCancelToken.IsCancellationRequested)
                     {
-                        _logoCancelToken.Cancel(false);
+                        logoCancelToken.Cancel(false);
                         await Task.Delay(100);
                     }
-                    _logoCancelToken.Dispose();
-                    _logoCancelToken = null;
+                    logoCancelToken.Dispose();
+                    if (_logoCancelToken == logoCancelToken) _logoCancelToken = null;
                 }
             }, _magCancelToken.Token);
         }
@@ -379,8 +380,9 @@ namespace BelreRen.Pages.VideoPlayer
                 _magCancelToken.Dispose();
                 _magCancelToken = null;
             }
-            _magCancelToken = new CancellationTokenSource();
-            _logoCancelToken = new CancellationTokenSource();
+            // Kept as locals too, so the worker releases only this load's sources, not a later one's.
+            var magCancelToken = _magCancelToken = new CancellationTokenSource();
+            var logoCancelToken = _logoCancelToken = new CancellationTokenSource();
             var pleaseWait = new PleaseWait();
             pleaseWait.CancelClick += (a, b) =>
             {
@@ -471,24 +473,24 @@ namespace BelreRen.Pages.VideoPlayer
                 });
                 // The same release of the load token as in the live loader, followed by the same
                 // choice between running the VOD logo pass and discarding the logo token.
-                if (_magCancelToken != null && !_magCancelToken.IsCancellationRequested)
+                if (_magCancelToken == magCancelToken && !magCancelToken.IsCancellationRequested)
                 {
-                    _magCancelToken.Cancel(false);
+                    magCancelToken.Cancel(false);
                     await Task.Delay(100);
-                    _magCancelToken.Dispose();
-                    _magCancelToken = null;
+                    magCancelToken.Dispose();
+                    if (_magCancelToken == magCancelToken) _magCancelToken = null;
                 }
-                if (IsLogoEnabled && _logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
-                    await UpdateLogo(UrlTypeEnum.Vod, _logoCancelToken.Token);
-                else if (_logoCancelToken != null)
+                if (IsLogoEnabled && _logoCancelToken == logoCancelToken && !logoCancelToken.IsCancellationRequested)
+                    await UpdateLogo(UrlTypeEnum.Vod, logoCancelToken.Token);
+                else if (_logoCancelToken == logoCancelToken)
                 {
-                    if (!_logoCancelToken.IsCancellationRequested)
+                    if (!logoCancelToken.IsCancellationRequested)
                     {
-                        _logoCancelToken.Cancel(false);
+                        logoCancelToken.Cancel(false);
                         await Task.Delay(100);
                     }
-                    _logoCancelToken.Dispose();
-                    _logoCancelToken = null;
+                    logoCancelToken.Dispose();
+                    if (_logoCancelToken == logoCancelToken) _logoCancelToken = null;
                 }
             }, _magCancelToken.Token);
         }

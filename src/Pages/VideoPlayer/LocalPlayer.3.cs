@@ -891,28 +891,29 @@ namespace BelreRen.Pages.VideoPlayer
                 SchedulerService.ClearSchedules();
             }
 
-            // The end time counts only if its hour or its minute is later than now, each compared
-            // on its own, with the date taken from EndDate. For example, at 14:30 an end of 15:00
-            // passes on the hour. Otherwise endDateTime stays null.
+            // The end time counts only if EndDate with its hour and minute is later than the current
+            // minute, date and time compared as a whole. For example, at 14:30 an end of 15:00 today
+            // passes, and so does 09:00 tomorrow. Otherwise endDateTime stays null.
             var dttNow = DateTime.Now;
+            var nowMinute = new DateTime(dttNow.Year, dttNow.Month, dttNow.Day, dttNow.Hour, dttNow.Minute, 0);
             DateTime? endDateTime = null;
             if (RecSchedule.IsEnd)
             {
-                if (RecSchedule.EndHour > dttNow.Hour || RecSchedule.EndMinute > dttNow.Minute)
-                { endDateTime = new DateTime(endDate.Year, endDate.Month, endDate.Day, RecSchedule.EndHour, RecSchedule.EndMinute, 0); }
+                var dateEnd = new DateTime(endDate.Year, endDate.Month, endDate.Day, RecSchedule.EndHour, RecSchedule.EndMinute, 0);
+                if (dateEnd > nowMinute)
+                { endDateTime = dateEnd; }
             }
-            // Nothing is scheduled when the form has no start time. The start test uses >= on hour
-            // or minute, so at 14:30 a start of 14:30 still passes and gets that date with seconds
-            // set to 0.
+            // Nothing is scheduled when the form has no start time. The start combines StartDate
+            // with the chosen hour and minute, seconds set to 0, and must not be before the current
+            // minute, so at 14:30 a start of 14:30 today still passes.
             if (RecSchedule.IsStart)
             {
+                var dateStart = new DateTime(startDate.Year, startDate.Month, startDate.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0);
                 //start at time
-                if (RecSchedule.StartHour >= dttNow.Hour || RecSchedule.StartMinute >= dttNow.Minute)
+                if (dateStart >= nowMinute)
                 {
-                    // The start combines StartDate with the chosen hour and minute. The label
-                    // shows it in invariant-culture format, and the timer then polls for it; a
-                    // null end leaves the recording open-ended.
-                    var dateStart = new DateTime(startDate.Year, startDate.Month, startDate.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0);
+                    // The label shows the start in invariant-culture format, and the timer then
+                    // polls for it; a null end leaves the recording open-ended.
                     SchedulerService.ScheduleRecording(dateStart, endDateTime);
                     RecRemaining.Text = "Rec at " + dateStart.ToString(CultureInfo.InvariantCulture);
                     _recTimer.Start();

@@ -84,8 +84,10 @@ namespace BelreRen.Pages.VideoPlayer
 
       // Both sources are created before the overlay so its Cancel button can reach whichever stage
       // is running.
-      this._magCancelToken = new CancellationTokenSource();
-      this._logoCancelToken = new CancellationTokenSource();
+      // Kept as locals too, so the worker releases only this selection's sources, not a later
+      // one's.
+      var magCancelToken = this._magCancelToken = new CancellationTokenSource();
+      var logoCancelToken = this._logoCancelToken = new CancellationTokenSource();
 
       var load = new PleaseWait();
       // Cancel resets _modeSeries to 1, cancels both sources and removes the overlay on the UI
@@ -236,31 +238,31 @@ namespace BelreRen.Pages.VideoPlayer
             }
           });
 
-        // After the UI update the data source is cancelled, disposed and nulled. If the user
-        // already cancelled it, it is left as it is.
-        if (this._magCancelToken?.IsCancellationRequested == false)
+        // After the UI update the data source is cancelled, disposed and nulled, while it is still
+        // this selection's. If the user already cancelled it, it is left as it is.
+        if (this._magCancelToken == magCancelToken && !magCancelToken.IsCancellationRequested)
         {
-          this._magCancelToken.Cancel(false);
+          magCancelToken.Cancel(false);
 
           await Task.Delay(100);
 
-          this._magCancelToken.Dispose();
-          this._magCancelToken = null;
+          magCancelToken.Dispose();
+          if (this._magCancelToken == magCancelToken) this._magCancelToken = null;
         }
 
-        // Downloads real logos only when the level wants them, logos are enabled and the logo
-        // source is still live. UpdateLogo disposes _logoCancelToken itself when it ends.
-        if (isLoadLogo == true && this.IsLogoEnabled && this._logoCancelToken?.IsCancellationRequested == false)
+        // Downloads real logos only when the level wants them, logos are enabled and this
+        // selection's logo source is still live. UpdateLogo disposes it itself when it ends.
+        if (isLoadLogo == true && this.IsLogoEnabled && this._logoCancelToken == logoCancelToken && !logoCancelToken.IsCancellationRequested)
         {
-          await this.UpdateLogo(UrlTypeEnum.Series, this._logoCancelToken.Token);
+          await this.UpdateLogo(UrlTypeEnum.Series, logoCancelToken.Token);
         }
         else
         {
           // Otherwise placeholders are used. Levels without logos get the folder bitmap, and
           // disabled logos get the not-available bitmap.
-          if (isLoadLogo == false || (this.IsLogoEnabled == false && this._logoCancelToken != null))
+          if ((isLoadLogo == false || this.IsLogoEnabled == false) && this._logoCancelToken == logoCancelToken)
           {
-            if (!this._logoCancelToken.IsCancellationRequested)
+            if (!logoCancelToken.IsCancellationRequested)
             {
               await DispatcherHelper.InvokeSynchronouslyOnUI(
                 async () =>
@@ -269,23 +271,23 @@ namespace BelreRen.Pages.VideoPlayer
                   // running at once, and stops when the logo token is cancelled.
                   await this._seriesCollectionEntry.ParallelForEachAsync(
                     async (x, t) => await DispatcherHelper.InvokeAsyncOnUI(() => x.Logo = isLoadLogo == false ? this._fileFolderBitmapLogo : this._notAvailableBitmapLogo),
-                    this._threadCount, this._logoCancelToken.Token).ConfigureAwait(false);
+                    this._threadCount, logoCancelToken.Token).ConfigureAwait(false);
                 }, DispatcherPriority.Send, default);
             }
           }
 
           // Ends the logo source so the next selection finds the field null and skips its own
           // cancel wait.
-          if (this._logoCancelToken != null)
+          if (this._logoCancelToken == logoCancelToken)
           {
-            if (!this._logoCancelToken.IsCancellationRequested)
+            if (!logoCancelToken.IsCancellationRequested)
             {
-              this._logoCancelToken.Cancel(false);
+              logoCancelToken.Cancel(false);
               await Task.Delay(100);
             }
 
-            this._logoCancelToken.Dispose();
-            this._logoCancelToken = null;
+            logoCancelToken.Dispose();
+            if (this._logoCancelToken == logoCancelToken) this._logoCancelToken = null;
           }
         }
       }, this._magCancelToken.Token);
@@ -299,8 +301,8 @@ namespace BelreRen.Pages.VideoPlayer
     /// Fills only items whose Logo is still null; a download that returns null falls back to
     /// _notAvailableBitmapLogo. The outer pass is queued at Background priority, while each
     /// assignment runs at Send priority. The finally block disposes and nulls the _logoCancelToken
-    /// field whether the pass completes, is cancelled or throws, so callers must not touch that
-    /// source afterwards.
+    /// field, unless it holds a later selection's uncancelled source, whether the pass completes,
+    /// is cancelled or throws, so callers must not touch that source afterwards.
     /// </summary>
     private async Task UpdateLogo(UrlTypeEnum type, CancellationToken ct)
     {
@@ -386,8 +388,13 @@ namespace BelreRen.Pages.VideoPlayer
       }
       finally
       {
-        this._logoCancelToken?.Dispose();
-        this._logoCancelToken = null;
+        // A later selection's live source is left in place; a cancelled one is ended as before.
+        var logoCancelToken = this._logoCancelToken;
+        if (logoCancelToken != null && (logoCancelToken.IsCancellationRequested || logoCancelToken.Token == ct))
+        {
+          logoCancelToken.Dispose();
+          this._logoCancelToken = null;
+        }
       }
     }
 

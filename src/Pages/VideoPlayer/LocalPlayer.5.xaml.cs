@@ -252,7 +252,7 @@ namespace BelreRen.Pages.VideoPlayer
             var title = item.name.IsEmpty()
                 ? CurrentEntry?.Title ?? StringExtensions.Empty
                 : item.name;
-            var logoUrl = CurrentEntry?.Title ?? StringExtensions.Empty;
+            var logoUrl = CurrentEntry?.LogoUrl ?? StringExtensions.Empty;
             var logoSize = ConfigMng.Instance.LogoSize;
             var logoVisible = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed;
             // The index is placed past the live list, so 50 live entries give Index 51.

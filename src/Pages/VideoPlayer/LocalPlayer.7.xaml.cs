@@ -590,8 +590,8 @@ namespace BelreRen.Pages.VideoPlayer
                 {
                     // The full hidden-group set is written on a background task to a file named
                     // from the account name, with unsafe characters replaced by '_'. A write
-                    // failure is only printed to the console, and the group stays hidden in
-                    // memory.
+                    // failure is printed to the console and shown as a notice, and the group
+                    // stays hidden in memory only.
                     await Task.Run(async () =>
                     {
                         await Database.WriteHideGroupToFileAsync(AccountName.GetSafeFileName('_'), _hideGroups);
@@ -600,6 +600,7 @@ namespace BelreRen.Pages.VideoPlayer
                 catch (Exception exception)
                 {
                     Console.WriteLine(exception);
+                    NotificationMessage = $"Error: {exception.Message}";
                 }
 
                 if (LiveDataGrid.ContextMenu != null)
@@ -692,7 +693,7 @@ namespace BelreRen.Pages.VideoPlayer
         /// <summary>
         /// Opens one or more files and handles each by its extension: playlists, subtitles, or
         /// media from Constants.DropFormats. The loop ends once breakOn becomes true. A subtitle
-        /// sets it right away; a playlist sets it only at the end of its background load.
+        /// sets it right away; a playlist sets it once its background load has started.
         /// </summary>
         private void OpenFile_Click(object sender, RoutedEventArgs e)
         {
@@ -786,8 +787,10 @@ namespace BelreRen.Pages.VideoPlayer
                                     pleaseWait.IsArcsActive = false;
                                     RemovePage();
                                 });
-                                breakOn = true;
                             }, _magCancelToken.Token);
+                            // Only the first playlist is loaded: the others would share the
+                            // singleton, the token field and the live list with its load.
+                            breakOn = true;
                             break;
 
                         case ".SRT":
@@ -1011,45 +1014,50 @@ namespace BelreRen.Pages.VideoPlayer
                             AddPage(subPleaseWait);
                             Task.Run(async () =>
                             {
-                                // A local path is used as it is. A URL is downloaded as a string,
-                                // and an empty response leaves the subtitle unchanged.
-                                string response = index == 1 ? text : await UpdateApplication.DownloadString(text);
-                                if (response.IsNotEmpty())
+                                try
                                 {
-                                    string subtitlePath = null;
-                                    if (index != 1)
+                                    // A local path is used as it is. A URL is downloaded as a string,
+                                    // and an empty response leaves the subtitle unchanged.
+                                    string response = index == 1 ? text : await UpdateApplication.DownloadString(text);
+                                    if (response.IsNotEmpty())
                                     {
-                                        // Downloaded subtitles are written to "subtitle" plus the
-                                        // detected extension in the base directory, replacing the
-                                        // file from any earlier download with the same extension.
-                                        subtitlePath = Path.Combine(AppSettings.BaseDirectory, "subtitle" + extension);
-                                        File.WriteAllText(subtitlePath, response);
-                                    }
-                                    else
-                                    {
-                                        // A local path is used only if the file exists. Otherwise
-                                        // subtitlePath stays null and nothing is added.
-                                        if (File.Exists(response))
-                                            subtitlePath = response;
-                                    }
-
-                                    if (subtitlePath?.IsNotEmpty() == true)
-                                        DispatcherHelper.InvokeOnUI(() =>
+                                        string subtitlePath = null;
+                                        if (index != 1)
                                         {
-                                            _player.RemoveSubtitle();
-                                            _player.AddSubtitle(subtitlePath);
-                                            NotificationMessage = $"{_playerContextMenuSubtitle}: {text.SafeFileName()}";
-                                            LoadAllTracks();
-                                        });
-                                }
+                                            // Downloaded subtitles are written to "subtitle" plus the
+                                            // detected extension in the base directory, replacing the
+                                            // file from any earlier download with the same extension.
+                                            subtitlePath = Path.Combine(AppSettings.BaseDirectory, "subtitle" + extension);
+                                            File.WriteAllText(subtitlePath, response);
+                                        }
+                                        else
+                                        {
+                                            // A local path is used only if the file exists. Otherwise
+                                            // subtitlePath stays null and nothing is added.
+                                            if (File.Exists(response))
+                                                subtitlePath = response;
+                                        }
 
-                                // The wait page is removed on every path, including an empty
-                                // download.
-                                DispatcherHelper.InvokeOnUI(() =>
+                                        if (subtitlePath?.IsNotEmpty() == true)
+                                            DispatcherHelper.InvokeOnUI(() =>
+                                            {
+                                                _player.RemoveSubtitle();
+                                                _player.AddSubtitle(subtitlePath);
+                                                NotificationMessage = $"{_playerContextMenuSubtitle}: {text.SafeFileName()}";
+                                                LoadAllTracks();
+                                            });
+                                    }
+                                }
+                                finally
                                 {
-                                    subPleaseWait.IsArcsActive = false;
-                                    RemovePage();
-                                });
+                                    // The wait page is removed on every path, including an empty
+                                    // download or a failed write.
+                                    DispatcherHelper.InvokeOnUI(() =>
+                                    {
+                                        subPleaseWait.IsArcsActive = false;
+                                        RemovePage();
+                                    });
+                                }
                             });
                             break;
 

@@ -157,9 +157,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         ResetAspectMenu();
         _player.AspectRatio = aspectRatio;
 
-        // The config stores the position of the matching menu item rather than its text, and
+        // The config stores the position of the clicked menu item rather than its text, and
         // `CycleAspectRatio_Click` reads it back as its starting point.
-        var index = AspectMenu.Items.IndexOfEnumerable<object>(x => x is MenuItem && ((MenuItem)x).Header.ToString().EqualsFast(aspectRatio));
+        var index = AspectMenu.Items.IndexOf(menuItem);
         AppSettings.ConfigMng.Instance.AspectRatio = index;
         ((MenuItem)AspectMenu.Items[index]).IsChecked = true;
         NotificationMessage = $"{_playerAspectRatioString}: {aspectRatio}";
@@ -416,11 +416,15 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             IsBuffering = false;
             EpgNotification = null;
-            // Each token source is disposed and set to null, so later code sees no token left.
+            // Each token source is cancelled, so pending loads stop, then disposed and set to
+            // null, so later code sees no token left.
+            _playCancelToken?.Cancel();
             _playCancelToken?.Dispose();
             _playCancelToken = null;
+            _magCancelToken?.Cancel();
             _magCancelToken?.Dispose();
             _magCancelToken = null;
+            _logoCancelToken?.Cancel();
             _logoCancelToken?.Dispose();
             _logoCancelToken = null;
         }

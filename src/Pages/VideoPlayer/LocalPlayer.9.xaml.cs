@@ -212,12 +212,12 @@ namespace BelreRen.Pages.VideoPlayer
                 // Fades the show-list arrow out, then collapses it and gives focus back to the
                 // page.
                 var sbOpacityDownCloned = _sbOpacityDown.Clone();
-                sbOpacityDownCloned.Begin(BorderShowList);
                 sbOpacityDownCloned.Completed += (_, _) =>
                 {
                     BorderShowList.Visibility = Visibility.Collapsed;
                     PlayerPage.Focus();
                 };
+                sbOpacityDownCloned.Begin(BorderShowList);
 
                 // A negative right margin of 40 slides the arrow border past the right edge while
                 // it fades.

@@ -169,10 +169,10 @@ namespace BelreRen.Pages.VideoPlayer
                             }
                         }
 
-                        // Renumbers the remaining rows from the same cnt start so Index has no
-                        // gaps. Example: All, Sports, News, Kids with News hidden become All,
-                        // Sports, Kids, numbered in sequence.
-                        list.ForEachEnumerable((y, i) => { y.Index = i; }, cnt);
+                        // Renumbers the remaining rows from 1, the first row's Index, so Index
+                        // has no gaps. Example: All, Sports, News, Kids with News hidden become
+                        // All, Sports, Kids, numbered 1, 2, 3.
+                        list.ForEachEnumerable((y, i) => { y.Index = i; }, 1);
                         // The fifth context-menu item is shown only when some groups are hidden.
                         // If the menu has fewer than five items, or that item is not a MenuItem,
                         // the exception is written to the console and filling continues.
