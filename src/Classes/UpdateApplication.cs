@@ -18,9 +18,9 @@ namespace BelreRen.Classes
     {
         public static string BitcoinWalletAddress = "bc1qexamplewalletaddress000000000000000000";
 
-        public static async Task CheckForUpdates(bool flag)
+        public static async Task CheckForUpdates(bool autoUpdate)
         {
-            await Task.Run(new Func<Task>(async () =>
+            await Task.Run(async () =>
             {
                 try
                 {
@@ -36,10 +36,10 @@ namespace BelreRen.Classes
                         BitcoinWalletAddress = updateData.wallet_address;
 
                         var value = updateData.published_at.TrimFast();
-                        if (flag && !value.IsEmpty() && DateTime.TryParseExact(value, "MM/dd/yyyy HH:mm:ss tt", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime))
+                        if (autoUpdate && !value.IsEmpty() && DateTime.TryParseExact(value, "MM/dd/yyyy HH:mm:ss tt", CultureInfo.InvariantCulture, DateTimeStyles.None, out var publishedDate))
                         {
-                            DateTime.TryParseExact("05/02/2024 15:50:00 PM", "MM/dd/yyyy HH:mm:ss tt", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime2);
-                            if (dateTime2.Ticks < dateTime.Ticks)
+                            DateTime.TryParseExact("05/02/2024 15:50:00 PM", "MM/dd/yyyy HH:mm:ss tt", CultureInfo.InvariantCulture, DateTimeStyles.None, out var currentReleaseDate);
+                            if (currentReleaseDate.Ticks < publishedDate.Ticks)
                             {
                                 var resetEvent = new ManualResetEvent(false);
                                 var tagName = updateData.tag_name;
@@ -51,19 +51,19 @@ namespace BelreRen.Classes
                                         if (e.Result == MsgBoxResult.Yes)
                                         {
                                             string updaterPath = Path.Combine(AppSettings.BaseDirectory, "Updater.exe");
-                                            DispatcherHelper.CheckInvokeOnUI(new Action(() =>
+                                            DispatcherHelper.CheckInvokeOnUI(() =>
                                             {
                                                 MainWindow.RemovePage();
                                                 Process.Start(updaterPath, "-Update \"" + updaterPath + "\"");
                                                 App.Instance.Shutdown();
-                                            }));
+                                            });
                                         }
                                         else
                                         {
-                                            DispatcherHelper.CheckInvokeOnUI(new Action(() =>
+                                            DispatcherHelper.CheckInvokeOnUI(() =>
                                             {
                                                 MainWindow.RemovePage();
-                                            }));
+                                            });
                                         }
 
                                         resetEvent.Set();
@@ -84,7 +84,7 @@ namespace BelreRen.Classes
 
                 if (BitcoinWalletAddress.IsEmpty())
                     BitcoinWalletAddress = "bc1qexamplewalletaddress000000000000000000";
-            }));
+            });
         }
 
         public static async Task<string> DownloadString(string url, string referer = null)

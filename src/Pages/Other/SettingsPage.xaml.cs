@@ -626,8 +626,7 @@ namespace BelreRen.Pages.Other
             dlg.Description = description;
             dlg.UseDescriptionForTitle = true;
             dlg.SelectedPath = filePath;
-            var e1 = dlg.ShowDialog(AppSettings.Main);
-            if(e1 == true)
+            if (dlg.ShowDialog(AppSettings.Main) == true)
             {
                 string folderPath = dlg.SelectedPath;
                 ConfigLocation = folderPath;
@@ -689,8 +688,7 @@ namespace BelreRen.Pages.Other
             dlg.Description = description;
             dlg.UseDescriptionForTitle = true;
             dlg.SelectedPath = filePath;
-            var dr = dlg.ShowDialog(AppSettings.Main);
-            if (dr == true)
+            if (dlg.ShowDialog(AppSettings.Main) == true)
             {
                 string folderPath = dlg.SelectedPath;
                 RecLocation = folderPath;
@@ -718,8 +716,7 @@ namespace BelreRen.Pages.Other
             dlg.Description = description;
             dlg.UseDescriptionForTitle = true;
             dlg.SelectedPath = filePath;
-            var e1 = dlg.ShowDialog(AppSettings.Main);
-            if (e1 == true)
+            if (dlg.ShowDialog(AppSettings.Main) == true)
             {
                 string folderPath = dlg.SelectedPath;
                 PicturesLocation = folderPath;
@@ -747,8 +744,7 @@ namespace BelreRen.Pages.Other
             dlg.Description = description;
             dlg.UseDescriptionForTitle = true;
             dlg.SelectedPath = filePath;
-            var e1 = dlg.ShowDialog(AppSettings.Main);
-            if (e1 == true)
+            if (dlg.ShowDialog(AppSettings.Main) == true)
             {
                 string folderPath = dlg.SelectedPath;
                 SubtitleLocation = folderPath;
@@ -770,9 +766,7 @@ namespace BelreRen.Pages.Other
                 Multiselect = false,
                 Filter = @"Image Files (*.png;*.jpg;*.jpeg;*.bmp)|*.png;*.jpg;*.jpeg;*.bmp",
             };
-            var e1 = openFileDialog.ShowDialog(AppSettings.Main);
-
-            if (e1 == true)
+            if (openFileDialog.ShowDialog(AppSettings.Main) == true)
             {
                 string filePath = openFileDialog.FileName;
                 BackgroundImageLocation = filePath;
@@ -817,9 +811,7 @@ namespace BelreRen.Pages.Other
                 OverwritePrompt = true,
                 Filter = @"Database File (*.json)|*.json"
             };
-            var e1 = saveFileDialog.ShowDialog(AppSettings.Main);
-
-            if (e1 == true)
+            if (saveFileDialog.ShowDialog(AppSettings.Main) == true)
             {
                 var pw = new PleaseWait { CancelButton = { Visibility = Visibility.Hidden } };
 
@@ -852,9 +844,7 @@ namespace BelreRen.Pages.Other
                 Multiselect = false,
                 Filter = @"Database File (*.json)|*.json"
             };
-            var e1 = openFileDialog.ShowDialog(AppSettings.Main);
-
-            if (e1 == true)
+            if (openFileDialog.ShowDialog(AppSettings.Main) == true)
             {
                 var pw = new PleaseWait { CancelButton = { Visibility = Visibility.Hidden } };
 

@@ -36,7 +36,7 @@ namespace BelreRen.Pages.VideoPlayer
 {
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
-        #region InitializeVodCategories
+        #region Category lists
 
         /// <summary>
         /// Fills _liveCollectionEntry with one row per live genre. Unlike the VOD and series
@@ -432,7 +432,7 @@ namespace BelreRen.Pages.VideoPlayer
             });
         }
 
-        #endregion InitializeVodCategories
+        #endregion Category lists
 
         #region FavoriteClick
 

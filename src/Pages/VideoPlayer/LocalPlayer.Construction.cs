@@ -44,7 +44,7 @@ namespace BelreRen.Pages.VideoPlayer
 
 		private readonly object _screenshotSyncLock = new object();
 
-		private readonly object _openeningSyncLock = new object();
+		private readonly object _openingSyncLock = new object();
 
 		private readonly object _userinfoSyncLock = new object();
 
@@ -133,7 +133,7 @@ namespace BelreRen.Pages.VideoPlayer
 			// The timetable button starts hidden and is made visible further down only for Stalker
 			// portals.
 			TimeTableButton.Visibility = Visibility.Collapsed;
-			_sbAcountNotification = this.GetStoryboardResource<Storyboard>("AcountNotification");
+			_sbAccountNotification = this.GetStoryboardResource<Storyboard>("AcountNotification");
 			_sbShowNotification = this.GetStoryboardResource<Storyboard>("ShowNotification");
 			_sbOpacityDown = this.GetStoryboardResource<Storyboard>("OpacityDown");
 			_sbOpacityUp = this.GetStoryboardResource<Storyboard>("OpacityUp");

@@ -66,7 +66,7 @@ namespace BelreRen.Pages.VideoPlayer
                     // Hidden groups are removed from a copy, so _liveCategory keeps every category
                     // and a group that is unhidden later can reappear.
                     var liveCategory = new List<M3UEntry>(_liveCategory);
-                    // Eğer gizli alan varsa onları çıkar
+                    // Removes the hidden groups, if there are any
                     if (_hideGroups.Count > 0)
                     {
                         foreach (var item in _hideGroups)
@@ -101,7 +101,7 @@ namespace BelreRen.Pages.VideoPlayer
                     LastEntry[UrlTypeEnum.Live].Clear();
                 }
             }
-            else if (VodTabItem.IsSelected) //Vod / Filmler
+            else if (VodTabItem.IsSelected) // VOD (films)
             {
                 AnimationTabItem(VodDataGrid);
                 if (_vodCategory != null && _vodCategory.Count > 0)
@@ -172,7 +172,7 @@ namespace BelreRen.Pages.VideoPlayer
         }
         #endregion
 
-        #region Söz Konusu Çalma Listesi İşlevleri
+        #region Live and VOD list loading
         /// <summary>
         /// Loads the channels of one live genre into the live grid. A genre is served from
         /// _liveDict when it was cached earlier, and is otherwise fetched from the portal and
@@ -247,7 +247,7 @@ namespace BelreRen.Pages.VideoPlayer
             // Both values are read on the UI thread before the worker starts and are captured for
             // the UI callback.
             bool isFav = _favoriteCollectionEntry.Count > 0;
-            Visibility favoriteVisible = !_isDroped ? Visibility.Visible : Visibility.Collapsed;
+            Visibility favoriteVisible = !_isDropped ? Visibility.Visible : Visibility.Collapsed;
             await Task.Run(async () =>
             {
                 PlaylistData playlistData;
@@ -277,21 +277,21 @@ namespace BelreRen.Pages.VideoPlayer
                     // removed below.
                     if (playlistData?.Entry is {Count: > 0})
                     {
-                        var tmp3UEntries = playlistData.Entry as List<M3UEntry>;
-                        if (tmp3UEntries != null && tmp3UEntries.Count > 0)
+                        var entries = playlistData.Entry as List<M3UEntry>;
+                        if (entries != null && entries.Count > 0)
                         {
                             // Favourite flags are set only when favourites are shown. Each channel
                             // is marked by matching its title against the favourite list.
                             if (favoriteVisible == Visibility.Visible)
                             {
-                                tmp3UEntries.ForEachEnumerable(x =>
+                                entries.ForEachEnumerable(x =>
                                 {
                                     x.FavoriteVisibility = favoriteVisible;
                                     x.IsFavorite = isFav && _favoriteCollectionEntry.AnyEnumerable(y =>
                                         y.Title.EqualsFast(x.Title));
                                 }, default);
                             }
-                            _liveCollectionEntry.ReplaceRange(tmp3UEntries, _magCancelToken.Token);
+                            _liveCollectionEntry.ReplaceRange(entries, _magCancelToken.Token);
                             if (LiveTabItem.IsSelected)
                                 AnimationTabItem(LiveDataGrid);
                             // Results are cached only if the load was not cancelled. A genre
@@ -299,15 +299,15 @@ namespace BelreRen.Pages.VideoPlayer
                             if (_magCancelToken != null && !_magCancelToken.IsCancellationRequested)
                             {
                                 // A new list is stored, so the cache does not share a list object
-                                // with tmp3UEntries. The M3UEntry objects themselves are shared.
+                                // with entries. The M3UEntry objects themselves are shared.
                                 if (_liveDict.ContainsKey(genreId) == false)
-                                    _liveDict.Add(genreId, new List<M3UEntry>(tmp3UEntries));
+                                    _liveDict.Add(genreId, new List<M3UEntry>(entries));
                                 else if (data is null || data.Count == 0)
-                                    _liveDict[genreId] = new List<M3UEntry>(tmp3UEntries);
+                                    _liveDict[genreId] = new List<M3UEntry>(entries);
                             }
                             LiveSourceCollectionView.Refresh();
                             // The grid is scrolled back to the first channel of the new list.
-                            LiveDataGrid.ScrollIntoView(tmp3UEntries[0]);
+                            LiveDataGrid.ScrollIntoView(entries[0]);
                         }
                     }
                     // These steps run whether or not data arrived, so the overlay never stays up
@@ -440,9 +440,9 @@ namespace BelreRen.Pages.VideoPlayer
                     // resets the depth to 1.
                     if (playlistData?.Entry is {Count: > 0})
                     {
-                        if (playlistData.Entry is List<M3UEntry> tmp3UEntries)
+                        if (playlistData.Entry is List<M3UEntry> entries)
                         {
-                            _vodCollectionEntry.ReplaceRange(tmp3UEntries, _magCancelToken.Token);
+                            _vodCollectionEntry.ReplaceRange(entries, _magCancelToken.Token);
                             if (VodTabItem.IsSelected)
                                 AnimationTabItem(VodDataGrid);
                             if (_magCancelToken != null && !_magCancelToken.IsCancellationRequested)
@@ -451,12 +451,12 @@ namespace BelreRen.Pages.VideoPlayer
                                 // when the load was not cancelled, and a cached entry is replaced
                                 // only if it was empty.
                                 if (_vodDict.ContainsKey(key) == false)
-                                    _vodDict.Add(key, new List<M3UEntry>(tmp3UEntries));
+                                    _vodDict.Add(key, new List<M3UEntry>(entries));
                                 else if (data is null || data.Count == 0)
-                                    _vodDict[key] = new List<M3UEntry>(tmp3UEntries);
+                                    _vodDict[key] = new List<M3UEntry>(entries);
                             }
                             VodSourceCollectionView.Refresh();
-                            VodDataGrid.ScrollIntoView(tmp3UEntries[0]);
+                            VodDataGrid.ScrollIntoView(entries[0]);
                         }
                         else
                         {

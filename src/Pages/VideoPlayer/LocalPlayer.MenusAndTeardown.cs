@@ -365,7 +365,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         // later stages from running.
         try
         {
-            _clockTtimer?.Stop();
+            _clockTimer?.Stop();
             _contentUpdate?.Stop();
             _positionUpdate?.Stop();
             _mouseMoveTimer?.Stop();

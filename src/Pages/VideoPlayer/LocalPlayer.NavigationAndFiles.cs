@@ -738,10 +738,10 @@ namespace BelreRen.Pages.VideoPlayer
                             };
                             AddPage(pleaseWait);
 
-                            // The page is switched to a local-playlist mode: _isDroped is set and
+                            // The page is switched to a local-playlist mode: _isDropped is set and
                             // the VOD, series and favourites tabs are hidden, leaving only the
                             // live tab.
-                            _isDroped = true;
+                            _isDropped = true;
                             VodTabItem.Visibility = Visibility.Collapsed;
                             SeriesTabItem.Visibility = Visibility.Collapsed;
                             FavoriteTabItem.Visibility = Visibility.Collapsed;
@@ -915,7 +915,7 @@ namespace BelreRen.Pages.VideoPlayer
                             };
                             AddPage(pleaseWait);
 
-                            _isDroped = true;
+                            _isDropped = true;
                             VodTabItem.Visibility = Visibility.Collapsed;
                             SeriesTabItem.Visibility = Visibility.Collapsed;
                             FavoriteTabItem.Visibility = Visibility.Collapsed;

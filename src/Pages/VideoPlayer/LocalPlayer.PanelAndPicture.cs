@@ -276,7 +276,7 @@ namespace BelreRen.Pages.VideoPlayer
                 DigClock.Hours = time.Hour;
                 DigClock.Minutes = time.Minute;
                 DigClock.Seconds = time.Second;
-                _clockTtimer.Start();
+                _clockTimer.Start();
 
                 var storyboard = this.GetStoryboardResource<Storyboard>("ShowRecScheduleOpacity");
                 storyboard.Clone().Begin(DigClock);
@@ -285,7 +285,7 @@ namespace BelreRen.Pages.VideoPlayer
             {
                 // The timer stops first so the clock no longer updates while it fades out with the
                 // EPG hide storyboard.
-                _clockTtimer.Stop();
+                _clockTimer.Stop();
 
                 var sbHideEpgControlOpacity = _sbHideEpgControlOpacity.Clone();
                 sbHideEpgControlOpacity.Clone().Begin(DigClock);

@@ -1,7 +1,7 @@
 /*
  * Starts playback of a chosen channel, programme, movie or episode, and connects the page's list
  * double-clicks, favourites reordering, seek slider, mute, pause and recall buttons to that
- * playback. PlayAsync turns away overlapping calls through IsOpeneningUrl and clears logos and
+ * playback. PlayAsync turns away overlapping calls through IsOpeningUrl and clears logos and
  * programme guide state. It then works out a playable URL from AccountType and the entry's
  * UrlType, using the shared _playCancelToken for its portal requests, and hands that URL to the
  * player. The grid handlers and PlaySelectedCurrent take one of two paths: an item without a URL
@@ -44,18 +44,18 @@ namespace BelreRen.Pages.VideoPlayer
     {
         /// <summary>
         /// Being async void, this returns to its caller at the first await and cannot be awaited.
-        /// Overlapping requests are therefore handled by the IsOpeneningUrl flag rather than by the
+        /// Overlapping requests are therefore handled by the IsOpeningUrl flag rather than by the
         /// callers.
         /// </summary>
         private async void PlayAsync(M3UEntry entry)
         {
             // The flag is cleared only in the finally block at the end, so a request made while an
             // earlier URL is still being resolved is dropped, not queued.
-            if (IsOpeneningUrl) return;
+            if (IsOpeningUrl) return;
 
             IsRepeatEnabled = false;
             IsBuffering = false;
-            IsOpeneningUrl = true;
+            IsOpeningUrl = true;
 
             ItemSubDownload.IsEnabled = false;
 
@@ -126,7 +126,7 @@ namespace BelreRen.Pages.VideoPlayer
                 var videoUrl = entry?.Url.TrimFast();
 
                 // This return is inside the try, so the finally block still runs and clears
-                // IsOpeneningUrl.
+                // IsOpeningUrl.
                 if (videoUrl.IsEmpty())
                     return;
 
@@ -511,7 +511,7 @@ namespace BelreRen.Pages.VideoPlayer
                     _playCancelToken = null;
                 }
 
-                IsOpeneningUrl = false;
+                IsOpeningUrl = false;
             }
         }
 

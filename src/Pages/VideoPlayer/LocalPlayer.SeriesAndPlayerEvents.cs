@@ -35,11 +35,11 @@ namespace BelreRen.Pages.VideoPlayer
 
   public partial class LocalPlayer : Page, INotifyPropertyChanged
   {
-    #region Private fields
+    #region Series, logos, tracks and player events
 
-    #region Widgets
+    #region Series, logos and tracks
 
-    #region MenuItem
+    #region Series lists
 
     /// <summary>
     /// Mode 0 is treated as 1. Modes 1 and 2 use seriesName as the cache key and store it as
@@ -645,7 +645,7 @@ namespace BelreRen.Pages.VideoPlayer
     /// </summary>
     private async void PlayerOnMediaFinished(object sender, EventArgs e)
     {
-      if (this.IsOpeneningUrl == false)
+      if (this.IsOpeningUrl == false)
       {
         this._positionUpdate?.Stop();
 
@@ -700,7 +700,7 @@ namespace BelreRen.Pages.VideoPlayer
     /// </summary>
     private async void PlayerOnMediaError(object sender, MpvErrorEventArgs e)
     {
-      if (this.IsOpeneningUrl == false)
+      if (this.IsOpeningUrl == false)
       {
         this._positionUpdate?.Stop();
 

@@ -294,11 +294,11 @@ namespace BelreRen.Pages.VideoPlayer
             {
                 try
                 {
-                    var substractTime = DateTime.UtcNow.Subtract(_lastMouseMoveTime);
+                    var idleTime = DateTime.UtcNow.Subtract(_lastMouseMoveTime);
                     // Controls hide only after at least 2000 ms without movement, with no panel or
                     // bar under the pointer and the context menu closed. At 200 ms ticks that is
                     // about the tenth tick after the last move.
-                    if (substractTime.TotalMilliseconds >= 2000 && !RightPanel.IsMouseOver && !BottomBar.IsMouseOver && !TopBar.IsMouseOver && !LocalPlayerMenu.IsOpen && !BorderShowList.IsMouseOver)
+                    if (idleTime.TotalMilliseconds >= 2000 && !RightPanel.IsMouseOver && !BottomBar.IsMouseOver && !TopBar.IsMouseOver && !LocalPlayerMenu.IsOpen && !BorderShowList.IsMouseOver)
                     {
                         if (!BottomBar.Opacity.AboutEquals(0))
                         {
@@ -360,8 +360,8 @@ namespace BelreRen.Pages.VideoPlayer
             };
 
             // Ticks once a second and copies the local time into the on-screen clock.
-            _clockTtimer = new DispatcherTimer(DispatcherPriority.Background){Interval = TimeSpan.FromSeconds(1), IsEnabled = false};
-            _clockTtimer.Tick += (a, b) =>
+            _clockTimer = new DispatcherTimer(DispatcherPriority.Background){Interval = TimeSpan.FromSeconds(1), IsEnabled = false};
+            _clockTimer.Tick += (a, b) =>
             {
                 var tm = DateTime.Now;
                 DigClock.Hours = tm.Hour;
@@ -379,7 +379,7 @@ namespace BelreRen.Pages.VideoPlayer
                 DigClock.Seconds = tm.Second;
 
                 GetStoryboardResource<Storyboard>("ShowRecScheduleOpacity").Clone().Begin(DigClock);
-                _clockTtimer.Start();
+                _clockTimer.Start();
             }
 
             var align = ConfigMng.Instance.DigitalClockAlignment;
@@ -628,7 +628,7 @@ namespace BelreRen.Pages.VideoPlayer
                         // The live list is cleared and the other tabs are hidden before loading
                         // starts, so a dropped playlist offers only live content.
                         _liveCollectionEntry.Clear();
-                        _isDroped = true;
+                        _isDropped = true;
                         VodTabItem.Visibility = Visibility.Hidden;
                         SeriesTabItem.Visibility = Visibility.Hidden;
                         FavoriteTabItem.Visibility = Visibility.Hidden;

@@ -101,7 +101,7 @@ namespace BelreRen.Pages.VideoPlayer
 		private DispatcherTimer _contentUpdate;
 		private DispatcherTimer _positionUpdate;
 		private DispatcherTimer _streamInfoTimer;
-		private DispatcherTimer _clockTtimer;
+		private DispatcherTimer _clockTimer;
 		private DateTime _lastMouseMoveTime;
 		private Point _lastMousePosition;
 		private DispatcherTimer _mouseMoveTimer;
@@ -118,7 +118,7 @@ namespace BelreRen.Pages.VideoPlayer
 
 		#endregion
 
-		#region second_part
+		#region lists and storyboards
 
 		#region for epg
 
@@ -155,7 +155,7 @@ namespace BelreRen.Pages.VideoPlayer
 		#endregion
 
 		private Duration _thicknessDuration;
-		private readonly Storyboard _sbAcountNotification;
+		private readonly Storyboard _sbAccountNotification;
 		private readonly Storyboard _sbShowNotification;
 		private readonly Storyboard _sbOpacityDown;
 		private readonly Storyboard _sbOpacityDownPlaylist;
@@ -169,14 +169,14 @@ namespace BelreRen.Pages.VideoPlayer
 
 		#endregion
 
-		#region logicalField2
+		#region page state
 
 		private ScreenState _screenState;
 		private int _threadCount;
 		private double _videoZoom;
 		private double _logoWidth;
 		private double _logoHeight;
-		private bool _isDroped;
+		private bool _isDropped;
 		private bool _isOsd;
 		/// <summary>
 		/// Marked volatile so that a read on one thread sees the latest write from another thread
@@ -198,7 +198,7 @@ namespace BelreRen.Pages.VideoPlayer
 		/// </summary>
 		private bool _isCaptureInProgress;
 		private bool _isUserInfoOpen;
-		private bool _isOpeneningUrl;
+		private bool _isOpeningUrl;
 		private string AccountName { get; set; }
 		private string CurrentVodName { get; set; }
 		private string CurrentSeriesName { get; set; }
@@ -248,10 +248,10 @@ namespace BelreRen.Pages.VideoPlayer
 			set { lock (_userinfoSyncLock) _isUserInfoOpen = value; }
 		}
 
-		private bool IsOpeneningUrl
+		private bool IsOpeningUrl
 		{
-			get { lock (_openeningSyncLock) return _isOpeneningUrl; }
-			set { lock (_openeningSyncLock) _isOpeneningUrl = value; }
+			get { lock (_openingSyncLock) return _isOpeningUrl; }
+			set { lock (_openingSyncLock) _isOpeningUrl = value; }
 		}
 		#endregion
 
@@ -315,7 +315,7 @@ namespace BelreRen.Pages.VideoPlayer
 
 		#endregion
 
-		#region logicalField
+		#region filter and toggles
 
 		private string _filterText;
 		private bool _toggleFullscreenState;
@@ -408,7 +408,7 @@ namespace BelreRen.Pages.VideoPlayer
 
 		#endregion
 
-		#region second_part
+		#region player state
 
 		private bool _toggleIsMuted;
 		private double _positionPlayer;
@@ -550,7 +550,7 @@ namespace BelreRen.Pages.VideoPlayer
 						// normal notice storyboard otherwise. Each run starts on a clone of the
 						// storyboard.
 						if (IsUserInfoOpen)
-							_sbAcountNotification.Clone().Begin(NotificationPlayerInfo);
+							_sbAccountNotification.Clone().Begin(NotificationPlayerInfo);
 						else _sbShowNotification.Clone().Begin(NotificationPlayerInfo);
 					}
 					RaisePropertyChanged();
